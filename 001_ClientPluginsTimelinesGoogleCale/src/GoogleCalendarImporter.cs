@@ -1,0 +1,98 @@
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ClientPlugins.Timelines.GoogleCalendar
+{
+    using Finkit.ManicTime.Shared.AppSettings;
+
+    public class GoogleCalendarImporter
+    {
+        private readonly GoogleCalendarService _googleCalendarService;
+        private readonly GlobalAppSettings _globalAppSettings;
+
+        public GoogleCalendarImporter(
+            GoogleCalendarService googleCalendarService,
+            GlobalAppSettings globalAppSettings)
+        {
+            _googleCalendarService = googleCalendarService;
+            _globalAppSettings = globalAppSettings;
+        }
+
+        public Activity[] GetEvents(
+            string timelineKey,
+            Func<Group> createGroup,
+            Func<Activity> createActivity,
+            string[] calendarIds,
+            DateTime from,
+            DateTime to)
+        {
+            var info = _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result;
+
+            var activities = info
+                .SelectMany(ge => GetActivitiesFromGroup(ge, from, to, createGroup, createActivity))
+                .ToArray();
+
+            return activities;
+        }
+
+        private IEnumerable<Activity> GetActivitiesFromGroup(
+            global::ManicTime.GoogleCalendar.CalendarEventGroup group,
+            DateTime from,
+            DateTime to,
+            Func<Group> createGroup,
+            Func<Activity> createActivity)
+        {
+            var g = createGroup();
+            g.SourceId = group.Id;
+            g.DisplayKey = g.DisplayName = group.Title;
+            g.Color = group.Color;
+
+            var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
+
+            var calendarEvents = group
+                    .CalendarEvents
+                    .Where(ce => !ce.IsAllDay &&
+                                 ce.StartTime.DateTime.FromUnshiftedDateTime() < from.AsStartDate(dayStartShift) &&
+                                 ce.EndTime.DateTime.FromUnshiftedDateTime() > to.AsStartDate(dayStartShift)).Select(ge =>
+                    {
+                        var activity = createActivity();
+
+                        activity.SourceId = $"{g.SourceId}_{ge.Id}";
+                        activity.DisplayName = ge.Summary +
+                                               (!string.IsNullOrEmpty(ge.Location) ? $" ({ge.Location})" : "");
+                        activity.TooltipDescription =
+                            Finkit.ManicTime.Shared.Reporting.ActivityReport.ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(
+                                activity.DisplayName,
+                                ge.Description);
+
+                        activity.DetailsDescription =
+                            Finkit.ManicTime.Shared.Reporting.ActivityReport.ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(
+                                activity.DisplayName,
+                                ge.Description);
+
+                        activity.Group = g;
+
+                        if (ge.IsAllDay)
+                        {
+                            activity.StartTime = from;
+                            activity.EndTime = to;
+                            activity.IsActive = false;
+                        }
+                        else
+                        {
+                            activity.StartTime = from > ge.StartTime.DateTime ? from : ge.StartTime.DateTime;
+                            activity.EndTime = to < ge.EndTime.DateTime ? to : ge.EndTime.DateTime;
+                        }
+
+                        return activity;
+                    });
+
+            return calendarEvents;
+        }
+    }
+}

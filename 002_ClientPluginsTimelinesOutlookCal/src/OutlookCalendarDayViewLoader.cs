@@ -1,0 +1,64 @@
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Folders;
+using Finkit.ManicTime.Plugins.Groups;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Logging;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    public class OutlookCalendarDayViewLoader : IDayViewLoader
+    {
+        private readonly ITimelineEntityFactory timelineEntityFactory;
+        private readonly GlobalAppSettings globalAppSettings;
+
+        public OutlookCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, GlobalAppSettings globalAppSettings)
+        {
+            this.timelineEntityFactory = timelineEntityFactory;
+            this.globalAppSettings = globalAppSettings;
+        }
+
+        public void BeginLoad(Dictionary<Timeline, object> timelinesWithTimestamps, DateTime fromLocalTime, DateTime toLocalTime, Action<Dictionary<Timeline, DayViewLoadResult>, Exception> onLoadComplete)
+        {
+            ThreadHelper.QueueUserWorkItem(() =>
+            {
+                try
+                {
+                    foreach (var current in timelinesWithTimestamps.Keys)
+                    {
+                        try
+                        {
+                            var outlookCalendarTimeline = (OutlookCalendarTimeline)current;
+
+                            onLoadComplete.Invoke(new[] { current }.ToDictionary(a => a, a => new DayViewLoadResult(
+
+                                OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime, toLocalTime, (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift()),
+
+                                new Folder[] { }, null)), null);
+                        }
+                        catch (Exception exception)
+                        {
+                            ApplicationLog.WriteError(exception);
+                            onLoadComplete.Invoke(new[] { current }.ToDictionary(a => a, a => (DayViewLoadResult)null), exception);
+                        }
+                    }
+                }
+                catch (Exception exception)
+                {
+                    ApplicationLog.WriteError(exception);
+                    onLoadComplete.Invoke(timelinesWithTimestamps.Keys.ToDictionary(a => a, a => (DayViewLoadResult)null), exception);
+                }
+            });
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using System;
+using System.Collections.Generic;
+using Oblatix.ManicTime.Plugins.Timelines;
+
+namespace ClientPlugins.Timelines.OutlookCalendar
+{
+    public class OutlookCalendarTimeline : Timeline
+    {
+        public List<OutlookCalendar> OutlookCalendars
+        {
+            get => GetPropertyValueOrDefault<List<OutlookCalendar>>(nameof(OutlookCalendars)) ??
+                   (OutlookCalendars = new());
+            set => Properties[nameof(OutlookCalendars)] = value;
+        }
+
+        public bool UseCategories
+        {
+            get => GetPropertyValueOrDefault<bool?>(nameof(UseCategories)) is { } outlookCalendarIds
+                ? outlookCalendarIds
+                : UseCategories = true;
+            set => Properties[nameof(UseCategories)] = value;
+        }
+
+        public OutlookCalendarTimeline(TimelineType timelineType, string typeName, string genericTypeName,
+            Func<Timeline, string> getDefaultDisplayName)
+            : base(timelineType, typeName, genericTypeName, getDefaultDisplayName)
+        {
+        }
+    }
+}

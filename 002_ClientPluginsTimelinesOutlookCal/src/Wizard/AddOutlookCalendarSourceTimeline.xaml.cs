@@ -1,0 +1,11 @@
+using Oblatix.ManicTime.Client.Main.Views;
+
+namespace ClientPlugins.Timelines.OutlookCalendar.Wizard;
+
+public partial class AddOutlookCalendarSourceTimelineView : ViewControl
+{
+    public AddOutlookCalendarSourceTimelineView()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,334 @@
+using System.IO;
+using System.Text;
+using Environment = System.Environment;
+using Exception = System.Exception;
+using Finkit.ManicTime.Shared;
+using Finkit.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Shared.TimeProviders;
+
+namespace Plugins.CustomTitle;
+
+public class JumpListRecentFileRetriever
+{
+    public bool IsEnabled { get; private set; }
+
+    private readonly TimeSpan _jumpListRecency;
+    private readonly TimeSpan InterpretLastUseUtcLikeLocalTime;
+    private readonly string[] IgnoreProcessIdApplicationIds;
+    private readonly Dictionary<string, RecentFileEntry> _items;
+    private readonly LruCache<int, string> _processIdApplicationIdCache;
+    
+    public void SetIsEnabled(bool enabled) => IsEnabled = enabled;
+
+    public JumpListRecentFileRetriever()
+    {
+        _jumpListRecency = TimeSpan.FromDays(7);
+        InterpretLastUseUtcLikeLocalTime = TimeSpan.FromHours(7);
+        IgnoreProcessIdApplicationIds =
+        [
+            "Microsoft.Windows.Explorer",
+            "Microsoft.Windows.Cortana.CortanaUI",
+        ];
+        _items = [];
+        _processIdApplicationIdCache = new LruCache<int, string>(20, TimeSpan.FromHours(1));
+    }
+
+    private (string path, string? title, DateTime? timestampLocal) PopWithDefaultJumpList(string currentApplicationPath)
+    {
+        UpdateIfNeeded();
+        return FindMostRecent(currentApplicationPath, _items.Values.ToArray());
+    }
+
+    private (string path, string? title, DateTime? timestampLocal) PopSpecificJumpList(RecentFileEntry item, string currentApplicationPath)
+    {
+        UpdateIfNeeded(item);
+
+        var result = FindMostRecent(currentApplicationPath, item);
+        if (result.title != null)
+        {
+            return result;
+        }
+
+        return PopWithDefaultJumpList(currentApplicationPath);
+    }
+
+    private RecentFileEntry? GetEntryForProcess(int processId)
+    {
+        var applicationId = _processIdApplicationIdCache.GetValueOrDefault(processId);
+        if (applicationId == null)
+        {
+            return null;
+        }
+
+        return _items.GetValueOrDefault(applicationId);
+    }
+
+    private (string path, string? title, DateTime? timestampLocal) FindMostRecent(string searchPath, params RecentFileEntry[] entries)
+    {
+        var match = entries
+            .SelectMany(entry => entry.JumpEntries.Select(jumpEntry => new { First = jumpEntry, Second = entry.Path }))
+            .Where(x => x.First.Path.Contains(searchPath, StringComparison.OrdinalIgnoreCase))
+            .Select(x =>
+            {
+                try
+                {
+                    return new { First = x.First.Path, Second = Path.GetFileName(x.First.Path), Third = x.First.LastUsedUtc, Fourth = x.Second };
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+            })
+            .Where(x => x != null)
+            .OrderByDescending(x => x!.Third)
+            .ToArray()
+            .FirstOrDefault(x => IsPathUnder(x!.Second, searchPath));
+
+        return (match?.Fourth!, match?.First, match?.Third);
+    }
+    
+    private void UpdateIfNeeded(RecentFileEntry? specificCacheItem = null)
+    {
+        FileCandidate[] allRecentJumpListFiles = GetAllRecentJumpListFiles(path: specificCacheItem?.FileName);
+
+        foreach (var jumpListFile in allRecentJumpListFiles)
+        {
+            var isCached = _items.GetValueOrDefault(jumpListFile.FileName);
+            if (isCached != null && jumpListFile.LastWrite <= isCached.LastUsed)
+            {
+                continue;
+            }
+            
+            _items[jumpListFile.FileName] = new(jumpListFile.FileName, jumpListFile.FullPath, ReadJumpListRelaxed(jumpListFile.FullPath), jumpListFile.LastWrite);
+        }
+
+        var expired = _items.Values.Where(x => x.LastUsed < Clock.System.DateTimeToday().Subtract(_jumpListRecency)).Select(x => x.Path).ToArray();
+        foreach (var item in expired)
+        {
+            _items.Remove(item);
+        }
+    }
+
+    private FileCandidate[] GetAllRecentJumpListFiles(string? path)
+    {
+        switch (path)
+        {
+            case not null:
+            {
+                var info = new FileInfo(path);
+                var item = FileCandidate.Create(path, info.LastWriteTime);
+                return [item];
+            }
+            default:
+            {
+                var user = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
+                var folder = new DirectoryInfo(Path.Combine(user, @"AppData\Roaming\Microsoft\Windows\Recent\AutomaticDestinations"));
+                return folder.GetFiles("*.*automaticdestinations-ms").Select(x => FileCandidate.Create(x.FullName , x.LastWriteTime)).Where(x => x.LastWrite > Clock.System.DateTimeToday().Subtract(_jumpListRecency) && !IgnoreProcessIdApplicationIds.Contains(x.FileName)).ToArray();
+            }
+        }
+    }
+
+    internal static bool IsPathUnder(string path, string root)
+    {
+        if (path == null || path == string.Empty)
+        {
+            return false;
+        }
+
+        if (!path.StartsWith(root, StringComparison.OrdinalIgnoreCase))
+        {
+            return false;
+        }
+
+        var subDirectory = path.Substring(root.Length);
+        if ((!subDirectory.StartsWith("\\") || subDirectory.LastIndexOf('\\') != subDirectory.IndexOf('\\')) && subDirectory != string.Empty)
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    private static JumpListEntry[] ReadJumpListRelaxed(string path)
+    {
+        try
+        {
+            return JumpListReader.Read(path);
+        }
+        catch (Exception ex)
+        {
+            ApplicationLog.WriteInfo("Unable to read '{0}': {1}", path, ex.Message);
+            return [];
+        }
+    }
+
+    private class RecentFileEntry : IEquatable<RecentFileEntry>
+    {
+        private string _path;
+        private string _fileName;
+        private JumpListEntry[] _jumpEntries;
+        private DateTime _lastUsed;
+
+        public RecentFileEntry(string path, string fileName, JumpListEntry[] jumpEntries, DateTime lastUsed)
+        {
+            _path = path;
+            _fileName = fileName;
+            _jumpEntries = jumpEntries;
+            _lastUsed = lastUsed;
+        }
+
+        protected virtual Type EntryType
+        {
+            get { return typeof(RecentFileEntry); }
+        }
+        
+        public string Path
+        {
+            get { return this._path; }
+            init { _path = value; }
+        }
+
+        public string FileName
+        {
+            get { return this._fileName; }
+            init { _fileName = value; }
+        }
+
+        public JumpListEntry[] JumpEntries
+        {
+            get { return _jumpEntries; }
+            init { _jumpEntries = value; }
+        }
+
+        public DateTime LastUsed
+        {
+            get { return this._lastUsed; }
+            init { _lastUsed = value; }
+        }
+
+        public override string ToString()
+        {
+            StringBuilder stringBuilder = new StringBuilder();
+            stringBuilder.Append("JumpListCacheItem");
+            stringBuilder.Append(" { ");
+            if (PrintMembers(stringBuilder))
+            {
+                stringBuilder.Append(' ');
+            }
+            stringBuilder.Append('}');
+            return stringBuilder.ToString();
+        }
+
+        protected virtual bool PrintMembers(StringBuilder builder)
+        {
+            builder.Append($"Path = {Path}");
+            builder.Append(", ");
+            builder.Append($"ApplicationId = {FileName}");
+            builder.Append(", ");
+            builder.Append($"JumpList = {JumpEntries}");
+            builder.Append(", ");
+            builder.Append($"Timestamp = {LastUsed.ToString()}");
+            return true;
+        }
+
+        public static bool operator !=(RecentFileEntry left, RecentFileEntry right)
+        {
+            return !(left == right);
+        }
+
+        public static bool operator ==(RecentFileEntry left, RecentFileEntry right)
+        {
+            if ((object) left != (object) right)
+                return left?.Equals(right) == true;
+            return true;
+        }
+
+        public override int GetHashCode()
+        {
+            return (((EqualityComparer<Type>.Default.GetHashCode(this.EntryType) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this._path)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this._fileName)) * -1521134295 + EqualityComparer<JumpListEntry[]>.Default.GetHashCode(this._jumpEntries)) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(this._lastUsed);
+        }
+
+        public override bool Equals(object obj)
+        {
+            return this.Equals(obj as RecentFileEntry);
+        }
+
+        public virtual bool Equals(RecentFileEntry other)
+        {
+            if (ReferenceEquals(this, other))
+            {
+                return true;
+            }
+
+            if (ReferenceEquals(other, null))
+            {
+                return false;
+            }
+
+            return this.EntryType == other.EntryType
+                && EqualityComparer<string>.Default.Equals(this._path, other._path)
+                && EqualityComparer<string>.Default.Equals(this._fileName, other._fileName)
+                && EqualityComparer<JumpListEntry[]>.Default.Equals(this._jumpEntries, other._jumpEntries)
+                && EqualityComparer<DateTime>.Default.Equals(this._lastUsed, other._lastUsed);
+        }
+
+        public virtual RecentFileEntry Clone()
+        {
+            return new RecentFileEntry(this);
+        }
+
+        protected RecentFileEntry(RecentFileEntry original)
+        {
+            this._path = original._path;
+            this._fileName = original._fileName;
+            this._jumpEntries = original._jumpEntries;
+            this._lastUsed = original._lastUsed;
+        }
+
+        public void Deconstruct(out string path, out string fileName, out JumpListEntry[] jumpEntries, out DateTime lastUsed)
+        {
+            path = this.Path;
+            fileName = this.FileName;
+            jumpEntries = this.JumpEntries;
+            lastUsed = this.LastUsed;
+        }
+    }
+
+    internal class FileCandidate
+    {
+        private readonly string _fullPath;
+
+        public string FullPath
+        {
+            get { return this._fullPath; }
+        }
+
+        public string FileName
+        {
+            get { return this._fileName; }
+        }
+
+        public DateTime LastWrite
+        {
+            get { return this._lastWrite; }
+        }
+
+        private readonly string _fileName;
+
+        private readonly DateTime _lastWrite;
+
+        public FileCandidate(string fullPath, string fileName, DateTime lastWrite)
+        {
+            _fullPath = fullPath;
+            _fileName = fileName;
+            _lastWrite = lastWrite;
+        }
+
+        public static FileCandidate Create(string path, DateTime lastWrite)
+        {
+            string fileName = System.IO.Path.GetFileNameWithoutExtension(path);
+            
+            return new FileCandidate(path, fileName, lastWrite);
+        }
+    }
+}

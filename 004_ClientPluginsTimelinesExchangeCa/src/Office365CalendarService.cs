@@ -1,0 +1,132 @@
+using Finkit.ManicTime.Client.Main.Logic;
+using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.TimeProviders;
+using ManicTime.Office365Calendar;
+using ManicTime.Office365Calendar.Models;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace ClientPlugins.Timelines.ExchangeCalendar;
+
+public class Office365CalendarService
+{
+    private readonly Office365Authentication authentication;
+    private readonly Office365Credentials globCredentials;
+    private readonly TimelinesMessageClient timelinesMessageClient;
+    private readonly DataAccessApi dataAccessApi;
+    private readonly TimeProvider timeProvider;
+
+    public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient,
+        DataAccessApi dataAccessApi, TimeProvider timeProvider)
+    {
+        this.globCredentials = globCredentials;
+        this.authentication = authentication;
+        this.timelinesMessageClient = timelinesMessageClient;
+        this.dataAccessApi = dataAccessApi;
+        this.timeProvider = timeProvider;
+    }
+
+    public async IAsyncEnumerable<CalendarWithItems> GetSelectedCalendarsWithItems(
+        DateTime from, DateTime to, ExchangeCalendarTimeline? timeline = null
+    )
+    {
+        await EnsureAuthenticated(timeline).ConfigureAwait(false);
+
+        var calendars = new SelectedCalendarFilter(this);
+        var enumerable = await dataAccessApi.GetCalendars(globCredentials.AccessToken).ConfigureAwait(false);
+        calendars.SelectedCalendarIds = timeline?.SelectedCalendars;
+        var selectedCalendars =
+            calendars.SelectedCalendarIds.IsNullOrEmpty()
+                ? enumerable
+                    .Where(s => s.IsDefault)
+                    .ToList()
+                : enumerable
+                    .Where(s => calendars.SelectedCalendarIds.Contains(s.Id))
+                    .ToList();
+        foreach (var calendar in selectedCalendars)
+        {
+            yield return new CalendarWithItems(calendar, await calendars.StreamItems(calendar.Id, from, to).ToArrayAsync());
+        }
+    }
+
+    public async Task<Office365CalendarData[]> GetCalendars(ExchangeCalendarTimeline? timeline = null)
+    {
+        await EnsureAuthenticated(timeline).ConfigureAwait(false);
+
+        return await dataAccessApi.GetCalendars(globCredentials.AccessToken).ConfigureAwait(false);
+    }
+
+    public async Task<Office365CalendarViewModelItem[]> GetCalendarViewModelItems()
+    {
+        var calendars = await GetCalendars().ConfigureAwait(false);
+
+        return calendars.Select(item => new Office365CalendarViewModelItem
+        {
+            Id = item.Id,
+            Name = item.Name,
+            IsChecked = false,
+            CalendarColor = ClientColorHelper.FromArgb(item.Color.IsNullOrEmpty()
+                ? Office365DefaultCalendarColor.Get()
+                : ColorHelper.ToArgb(item.Color)),
+        }).ToArray();
+    }
+
+
+    public async Task<Office365TimeZone> GetTimezoneSetting(ExchangeCalendarTimeline? timeline = null)
+    {
+        await EnsureAuthenticated(timeline).ConfigureAwait(false);
+
+        return await dataAccessApi.GetCalendarTimeZoneSetting(globCredentials.AccessToken).ConfigureAwait(false);
+    }
+
+    private async Task EnsureAuthenticated(ExchangeCalendarTimeline? timeline, CancellationToken cancellation = default)
+    {
+        if (globCredentials.ValidUntilUtc.Add(TimeSpan.FromMinutes(1)) < timeProvider.GetUtcDateTimeNow(DateTimeKind.Utc))
+        {
+            if (globCredentials.SerializedTokenCache == null)
+                await authentication.AuthenticateAsync(cancellation).ConfigureAwait(false);
+            else
+                await authentication.RefreshTokenSilentlyAsync(false, cancellation).ConfigureAwait(false);
+
+            if (timeline != null)
+                SaveTokens(timeline);
+        }
+    }
+
+    private void SaveTokens(ExchangeCalendarTimeline timeline)
+    {
+        timeline.AccessToken = globCredentials.AccessToken;
+        timeline.ValidUntilUtc = SharedDateTimeHelper.FormatIso8601(globCredentials.ValidUntilUtc);
+        timeline.SerializedTokenCache = globCredentials.SerializedTokenCache.Select(b => (int)b).ToArray();
+        timeline.SerializedTokenCacheFormat = globCredentials.SerializedTokenCacheFormat;
+        timeline.Timestamp = timelinesMessageClient.SaveTimeline(timeline, CancellationToken.None).Result.Timestamp;
+    }
+
+    private class SelectedCalendarFilter
+    {
+        public string[]? SelectedCalendarIds;
+
+        public SelectedCalendarFilter(Office365CalendarService owner)
+        {
+            Owner = owner;
+        }
+
+        private Office365CalendarService Owner { get; }
+
+        public async IAsyncEnumerable<CalendarItem> StreamItems(
+            string calendarId, DateTime from, DateTime to
+        )
+        {
+            await foreach (var l in Owner.dataAccessApi.GetCalendarItemsForCalendar(Owner.globCredentials.AccessToken, calendarId, from, to).ConfigureAwait(false))
+            {
+                yield return l;
+            }
+        }
+    }
+}
