@@ -25,7 +25,7 @@ public class NewOutlookRetreiver : DocumentRetreiverBase
 
     protected override bool CheckForProcess(ApplicationInfo application)
     {
-        return string.Equals(application.ProcessName, "ms-teams", StringComparison.OrdinalIgnoreCase);
+        return string.Equals(application.ProcessName, "olk", StringComparison.OrdinalIgnoreCase);
     }
 
     protected override DocumentInfo? GetDocumentInfo(ApplicationInfo application)
