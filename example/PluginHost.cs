@@ -1,6 +1,7 @@
 using System.Reflection;
 using Finkit.ManicTime.Shared.Plugins;
 using ManicTime;
+using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Microsoft.Extensions.DependencyInjection;
 using UIAComWrapper;
@@ -11,7 +12,7 @@ namespace Example;
 public class PluginHost
 {
     /// <summary>The plug-in assemblies, as the host finds them in its plug-in folder.</summary>
-    public static readonly string[] PluginAssemblies = ["AffinitySuite", "NewOutlook"];
+    public static readonly string[] PluginAssemblies = ["AffinitySuite", "NewOutlook", "Brave"];
 
     private readonly TextWriter output;
     private readonly TextWriter errors;
@@ -40,9 +41,14 @@ public class PluginHost
     {
         foreach (var retriever in Services.GetServices<IDocumentRetreiver>())
             output.WriteLine($"document retriever: {retriever.GetType().FullName}");
+        foreach (var provider in Services.GetServices<IApplicationStatusProvider>())
+            output.WriteLine($"status provider: {provider.GetType().FullName}");
     }
 
-    /// <summary>Asks the document retrievers, by call order, for the document of a window of the desktop file.</summary>
+    /// <summary>
+    /// Asks the document retrievers, by call order, for the document of a window of the desktop file, then the
+    /// status providers for its status.
+    /// </summary>
     public void Window(string desktopFile, nint handle)
     {
         Desktop.Load(desktopFile);
@@ -52,6 +58,7 @@ public class PluginHost
             ProcessName = (string?)window.Attribute("ProcessName") ?? "",
             ProcessId = (int?)window.Attribute("ProcessId"),
             Product = (string?)window.Attribute("Product"),
+            ProductMajorPart = (int?)window.Attribute("ProductMajorPart"),
             WindowHandle = handle,
             WindowTitle = Desktop.GetWindowText(handle) ?? "",
         };
@@ -63,6 +70,12 @@ public class PluginHost
         output.WriteLine(document == null
             ? "document: none"
             : $"document: {document.DocumentGroupName} | {document.DocumentName} | {document.DocumentType}");
+
+        var process = new ActiveProcess { ProcessName = application.ProcessName, ProductMajorPart = application.ProductMajorPart };
+        var status = Services.GetServices<IApplicationStatusProvider>()
+            .Select(p => Try($"status provider {p.GetType().Name} failed", () => p.GetApplicationStatus(process, handle)))
+            .FirstOrDefault(s => s != null);
+        output.WriteLine($"status: {status?.ToString() ?? "none"}");
     }
 
     private object Resolve(Type type) =>

@@ -1,6 +1,8 @@
-// Stand-in for the host application's plug-in API: the document of the active window.
+// Stand-in for the host application's plug-in API: the document and the status of the active window.
 namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
 {
+    using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
+
     public interface IDocumentRetreiver
     {
         DocumentInfo? GetDocument(ApplicationInfo application);
@@ -9,6 +11,7 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
     public enum DocumentCacheOption
     {
         None,
+        UntilDocumentChange,
     }
 
     [AttributeUsage(AttributeTargets.Class)]
@@ -28,6 +31,18 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public string? DocumentType { get; set; }
     }
 
+    public interface IApplicationStatusProvider
+    {
+        ApplicationStatus? GetApplicationStatus(ActiveProcess process, nint windowHandle);
+    }
+
+    public class ActiveProcess
+    {
+        public string ProcessName { get; set; } = "";
+
+        public int? ProductMajorPart { get; set; }
+    }
+
     public class ApplicationInfo
     {
         public string ProcessName { get; set; } = "";
@@ -36,9 +51,50 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
 
         public string? Product { get; set; }
 
+        public int? ProductMajorPart { get; set; }
+
         public nint WindowHandle { get; set; }
 
         public string WindowTitle { get; set; } = "";
+    }
+}
+
+namespace ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking
+{
+    public enum ApplicationStatus
+    {
+        Active,
+        Private,
+    }
+
+    public enum ApplicationStatusCacheOption
+    {
+        OncePerProcess,
+    }
+
+    [AttributeUsage(AttributeTargets.Class)]
+    public class ApplicationStatusProviderAttribute : Attribute
+    {
+        public ApplicationStatusCacheOption ApplicationStatusCacheOption { get; set; }
+    }
+}
+
+namespace ManicTime.Client.Tracker.Win
+{
+    using System.Text;
+    using UIAComWrapper;
+
+    /// <summary>The window calls of the system, over the in-memory desktop.</summary>
+    public static class WindowsFunctions
+    {
+        public static int GetWindowTextLength(nint hWnd) => Desktop.GetWindowText(hWnd)?.Length ?? 0;
+
+        public static int GetWindowText(nint hWnd, StringBuilder text, int maxCount)
+        {
+            var windowText = Desktop.GetWindowText(hWnd) ?? "";
+            text.Clear().Append(windowText, 0, Math.Min(windowText.Length, Math.Max(maxCount - 1, 0)));
+            return text.Length;
+        }
     }
 }
 
@@ -47,6 +103,13 @@ namespace ManicTime.Client.Tracker.Win.EventTracking.Publishers.ApplicationTrack
     using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 
     /// <summary>A retriever that answers only for the processes it checks for.</summary>
+    public interface IAutomationDocumentRetreiver
+    {
+        bool TestRules(nint windowHandle);
+
+        DocumentInfo GetDocumentFromProcess(nint windowHandle);
+    }
+
     public abstract class DocumentRetreiverBase : IDocumentRetreiver
     {
         public DocumentInfo? GetDocument(ApplicationInfo application) =>

@@ -20,7 +20,7 @@ public class BraveApplicationStatusProvider : IApplicationStatusProvider
     }
 
 
-    private bool IsIncognitoMode(nint handle)
+    internal bool IsIncognitoMode(nint handle)
     {
         var treeWalker = AutomationElement.FromHandle(handle);
 
@@ -55,13 +55,13 @@ public class BraveApplicationStatusProvider : IApplicationStatusProvider
 
         if(!windowTitle.StartsWith(brandPart, StringComparison.OrdinalIgnoreCase))
         {
-            return windowTitle.EndsWith(" - Тор Browser", StringComparison.OrdinalIgnoreCase);
+            return windowTitle.EndsWith(" - Tor Browser", StringComparison.OrdinalIgnoreCase);
         }
 
         var match = Regex.Match(windowTitle.Substring(brandPart.Length).Trim(),  @"(?<userProfile>.[^-]+)-(\s+.*)");
         if (match.Success)
         {
-            return IsIncognitoUserProfile(handle, match.Groups[0].ToString().Trim().TrimStart('(').TrimEnd(')'));
+            return IsIncognitoUserProfile(handle, match.Groups["userProfile"].ToString().Trim().TrimStart('(').TrimEnd(')'));
         }
 
         return false;
