@@ -1,5 +1,15 @@
+using System.Globalization;
 using System.Reflection;
+using System.Text.Json;
+using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Views.DayView;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Plugins;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
 using Finkit.ManicTime.Shared.Plugins;
+using Finkit.ManicTime.Shared.Plugins.ServiceProviders.Manager;
 using ManicTime;
 using ManicTime.Client.Tracker.EventTracking.Handlers.StatusTracking;
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
@@ -12,10 +22,14 @@ namespace Example;
 public class PluginHost
 {
     /// <summary>The plug-in assemblies, as the host finds them in its plug-in folder.</summary>
-    public static readonly string[] PluginAssemblies = ["AffinitySuite", "NewOutlook", "Brave"];
+    public static readonly string[] PluginAssemblies = ["AffinitySuite", "NewOutlook", "Brave", "GoogleCalendar"];
+
+    private static readonly DateTime FirstDay = new(2000, 1, 1);
 
     private readonly TextWriter output;
     private readonly TextWriter errors;
+    private readonly TimelineRegistry timelines = new();
+    private readonly SourceTypeRegistry sources = new();
 
     public PluginHost(TextWriter output, TextWriter errors)
     {
@@ -24,14 +38,29 @@ public class PluginHost
 
         var services = new ServiceCollection();
         services.AddLogging();
+        services.AddSingleton<GlobalAppSettings>();
+        services.AddSingleton<ITranslator, Translator>();
+        services.AddSingleton<ITimelineTypeRegistry>(timelines);
+        services.AddSingleton<ITimelineFactory>(timelines);
+        services.AddSingleton<ITimelineEntityFactory>(timelines);
+        services.AddSingleton<ISourceTypeRegistry>(sources);
 
-        var types = PluginAssemblies.SelectMany(name => LoadableTypes(Assembly.Load(name))).ToArray();
-        foreach (var type in types.Where(t => t.IsClass && !t.IsAbstract && typeof(IServiceConfigurator).IsAssignableFrom(t)))
-            Try($"plug-in {type.Name} not configured", () => ((IServiceConfigurator)Activator.CreateInstance(type)!).ConfigureServices(services));
+        var contentDir = Environment.GetEnvironmentVariable("PLUGIN_CONTENT_DIR") ?? Path.Combine(Environment.CurrentDirectory, "content");
+        var plugins = PluginAssemblies
+            .Select(name => (Context: new PluginContext(new PluginSpec(name), contentDir, contentDir), Types: LoadableTypes(Assembly.Load(name))))
+            .ToArray();
+        foreach (var (context, types) in plugins)
+        {
+            foreach (var type in types.Where(t => t.IsClass && !t.IsAbstract && typeof(IServiceConfigurator).IsAssignableFrom(t)))
+                Try($"plug-in {type.Name} not configured", () => ((IServiceConfigurator)Create(type, _ => context)).ConfigureServices(services));
+        }
 
         Services = services.BuildServiceProvider();
-        foreach (var type in types.Where(t => t.IsDefined(typeof(PluginAttribute))))
-            Try($"plug-in {type.Name} not started", () => Activator.CreateInstance(type, type.GetConstructors()[0].GetParameters().Select(p => Resolve(p.ParameterType)).ToArray()));
+        foreach (var (context, types) in plugins)
+        {
+            foreach (var type in types.Where(t => t.IsDefined(typeof(PluginAttribute))))
+                Try($"plug-in {type.Name} not started", () => Create(type, p => p == typeof(PluginContext) ? context : Resolve(p)));
+        }
     }
 
     public IServiceProvider Services { get; }
@@ -39,6 +68,16 @@ public class PluginHost
     /// <summary>Lists what the plug-ins registered.</summary>
     public void List()
     {
+        foreach (var sourceType in sources.SourceTypes)
+            output.WriteLine($"source type: {sourceType.Name}");
+        foreach (var timelineType in timelines.TimelineTypes)
+            output.WriteLine($"timeline type: {timelineType.TypeName} ({timelineType.Spec.Name})");
+        foreach (var (name, loader) in sources.DayViewLoaders)
+            output.WriteLine($"day view loader: {name}: {loader.GetType().FullName}");
+        foreach (var (name, fetcher) in sources.ActivityFetchers)
+            output.WriteLine($"activity fetcher: {name}: {fetcher.GetType().FullName}");
+        foreach (var (name, createViewModel) in sources.AddTimelineViewModelFactories)
+            output.WriteLine($"wizard: {name}: {createViewModel.Method.ReturnType.FullName}");
         foreach (var retriever in Services.GetServices<IDocumentRetreiver>())
             output.WriteLine($"document retriever: {retriever.GetType().FullName}");
         foreach (var provider in Services.GetServices<IApplicationStatusProvider>())
@@ -77,6 +116,49 @@ public class PluginHost
             .FirstOrDefault(s => s != null);
         output.WriteLine($"status: {status?.ToString() ?? "none"}");
     }
+
+    /// <summary>
+    /// Creates the timeline of the timeline file, then prints its day view from <paramref name="from"/> to
+    /// <paramref name="to"/> and its activity search over the days from <paramref name="from"/> to the day before <paramref name="to"/>.
+    /// </summary>
+    public void Timeline(string timelineFile, DateTime from, DateTime to)
+    {
+        var settings = JsonDocument.Parse(File.ReadAllText(timelineFile)).RootElement;
+        var typeName = settings.GetProperty("type").GetString()!;
+        var timeline = timelines.Create(typeName, typeName);
+        foreach (var setting in settings.EnumerateObject().Where(s => s.Name != "type"))
+        {
+            var property = timeline.GetType().GetProperty(setting.Name) ?? throw new ArgumentException($"{typeName} timelines have no {setting.Name}.");
+            property.SetValue(timeline, setting.Value.Deserialize(property.PropertyType));
+        }
+        timeline.State = TimelineState.Connected;
+        var sourceTypeName = string.IsNullOrEmpty(timeline.SourceTypeName) ? typeName : timeline.SourceTypeName;
+
+        output.WriteLine("day view:");
+        var loaded = new TaskCompletionSource<(Dictionary<Timeline, DayViewLoadResult>? Results, Exception? Error)>();
+        sources.DayViewLoaders[sourceTypeName].BeginLoad(new() { [timeline] = new object() }, from, to, (results, error) => loaded.TrySetResult((results, error)));
+        var (results, error) = loaded.Task.Result;
+        if (error != null)
+            errors.WriteLine($"day view failed: {error.GetBaseException().Message}");
+        else
+            Print(results?.GetValueOrDefault(timeline)?.Activities ?? []);
+
+        output.WriteLine("activity search:");
+        var fetcher = sources.ActivityFetchers[sourceTypeName];
+        Print(Try("activity search failed", () => fetcher.Enumerate(timeline, Day(from), Day(to) - 1, "", default).ToArray()) ?? []);
+    }
+
+    private void Print(IEnumerable<Activity> activities)
+    {
+        foreach (var a in activities.OrderBy(a => a.StartTime).ThenBy(a => a.DisplayName))
+            output.WriteLine($"{a.StartTime.ToString("yyyy-MM-dd HH:mm", CultureInfo.InvariantCulture)} - {a.EndTime.ToString("HH:mm", CultureInfo.InvariantCulture)} | {a.Group?.DisplayName} | {a.DisplayName}");
+    }
+
+    /// <summary>The host's day number of a date: days since 2000-01-01.</summary>
+    private static int Day(DateTime date) => (int)(date.Date - FirstDay).TotalDays;
+
+    private static object Create(Type type, Func<Type, object> resolve) =>
+        Activator.CreateInstance(type, type.GetConstructors()[0].GetParameters().Select(p => resolve(p.ParameterType)).ToArray())!;
 
     private object Resolve(Type type) =>
         type.IsGenericType && type.GetGenericTypeDefinition() == typeof(Func<>)

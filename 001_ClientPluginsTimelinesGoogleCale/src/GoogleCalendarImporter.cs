@@ -57,8 +57,8 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             var calendarEvents = group
                     .CalendarEvents
                     .Where(ce => !ce.IsAllDay &&
-                                 ce.StartTime.DateTime.FromUnshiftedDateTime() < from.AsStartDate(dayStartShift) &&
-                                 ce.EndTime.DateTime.FromUnshiftedDateTime() > to.AsStartDate(dayStartShift)).Select(ge =>
+                                 ce.StartTime.DateTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift) &&
+                                 ce.EndTime.DateTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift)).Select(ge =>
                     {
                         var activity = createActivity();
 

@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 using ClientPlugins.Timelines.GoogleCalendar.Wizard;
 
-using Oblatix.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Helpers;
 
 using Google.Apis.Auth.OAuth2;
 

@@ -206,10 +206,10 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 		            if (this.State.EditedTimeline == null)
 		            {
 			            if (this.credential == null) return false;
-			            timeline = (GoogleCalendarTimeline)this.timelineFactory.Create(GoogleCalendarService.PluginType, "cl-gcals3t9c");
+			            timeline = (GoogleCalendarTimeline)this.timelineFactory.Create(GoogleCalendarPlugin.TimelineTypeName, "cl-gcals3t9c");
 			            timeline.TimelineKey = this.timelineKey;
 			            timeline.SourceAddress = "";
-			            timeline.SourceTypeName = GoogleCalendarService.PluginType;
+			            timeline.SourceTypeName = GoogleCalendarPlugin.SourceTypeName;
 		            }
 		            else
 		            {

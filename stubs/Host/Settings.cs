@@ -1,0 +1,50 @@
+// Stand-in for the host application's settings, and its helpers for days that start at a shift after midnight.
+namespace Finkit.ManicTime.Shared.AppSettings
+{
+    using Finkit.ManicTime.Shared.DayStartShifting;
+
+    public interface IGlobalAppSettingsSnapshot
+    {
+        TimeSpan GetDayStartShift();
+    }
+
+    /// <summary>The host's settings, one for the whole program; tests set them through the plain properties.</summary>
+    public class GlobalAppSettings
+    {
+        /// <summary>When a day starts after midnight (zero by default).</summary>
+        public TimeSpan DayStartShift
+        {
+            get => WindowsDayStartShiftHelper.CurrentShift;
+            set => WindowsDayStartShiftHelper.CurrentShift = value;
+        }
+
+        public IGlobalAppSettingsSnapshot GetSnapshot(object? owner = null, bool reload = false) => new Snapshot(DayStartShift);
+
+        private sealed record Snapshot(TimeSpan DayStartShift) : IGlobalAppSettingsSnapshot
+        {
+            public TimeSpan GetDayStartShift() => DayStartShift;
+        }
+    }
+}
+
+namespace Finkit.ManicTime.Shared.DayStartShifting
+{
+    /// <summary>Host day numbers (days since 2000-01-01) and times, for days that start at a shift after midnight.</summary>
+    public static class WindowsDayStartShiftHelper
+    {
+        private static readonly DateTime FirstDay = new(2000, 1, 1);
+
+        /// <summary>The day start shift of the settings, for the helpers that take none.</summary>
+        internal static TimeSpan CurrentShift { get; set; }
+
+        public static DateTime AsStartDateTime(this int day, TimeSpan dayStartShift) => FirstDay.AddDays(day) + dayStartShift;
+
+        public static DateTime AsEndDateTime(this int day, TimeSpan dayStartShift) => AsStartDateTime(day + 1, dayStartShift);
+
+        /// <summary>The date of the day that the time falls in.</summary>
+        public static DateTime AsStartDate(this DateTime time, TimeSpan dayStartShift) => (time - dayStartShift).Date;
+
+        /// <summary>The time as the settings' days see it, where each day starts at midnight.</summary>
+        public static DateTime FromUnshiftedDateTime(this DateTime time) => time - CurrentShift;
+    }
+}
