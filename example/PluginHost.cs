@@ -2,8 +2,10 @@ using System.Globalization;
 using System.Reflection;
 using System.Text.Json;
 using Finkit.ManicTime.Client.Plugins;
+using Finkit.ManicTime.Client.Timelines.Messaging;
 using Finkit.ManicTime.Client.Views.DayView;
 using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Servers.Repositories;
 using Finkit.ManicTime.Plugins;
 using Finkit.ManicTime.Plugins.Activities;
 using Finkit.ManicTime.Plugins.Timelines;
@@ -22,7 +24,7 @@ namespace Example;
 public class PluginHost
 {
     /// <summary>The plug-in assemblies, as the host finds them in its plug-in folder.</summary>
-    public static readonly string[] PluginAssemblies = ["AffinitySuite", "NewOutlook", "Brave", "GoogleCalendar"];
+    public static readonly string[] PluginAssemblies = ["AffinitySuite", "NewOutlook", "Brave", "GoogleCalendar", "ExchangeCalendar"];
 
     private static readonly DateTime FirstDay = new(2000, 1, 1);
 
@@ -44,6 +46,9 @@ public class PluginHost
         services.AddSingleton<ITimelineFactory>(timelines);
         services.AddSingleton<ITimelineEntityFactory>(timelines);
         services.AddSingleton<ISourceTypeRegistry>(sources);
+        services.AddSingleton<TimelinesMessageClient>();
+        services.AddSingleton<IPE, PE>();
+        services.AddSingleton(TimeProvider.System);
 
         var contentDir = Environment.GetEnvironmentVariable("PLUGIN_CONTENT_DIR") ?? Path.Combine(Environment.CurrentDirectory, "content");
         var plugins = PluginAssemblies

@@ -2,6 +2,8 @@ using System.Net;
 using System.Net.Sockets;
 using CalendarServer;
 using Example;
+using Finkit.ManicTime.Shared.AppSettings;
+using Microsoft.Extensions.DependencyInjection;
 
 // The desktop, the settings and the environment are the host's, one for the whole process: tests take turns.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -26,11 +28,15 @@ public static class HostRun
 
     public static string Window(nint handle) => Run(host => host.Window(Desktop, handle));
 
-    /// <summary>The timeline job on 2026-12-01, against the calendar stand-in server.</summary>
-    public static string[] Timeline(string timelineFile)
+    /// <summary>The timeline job on 2026-12-01, against the calendar stand-in server, after the host's settings are set.</summary>
+    public static string[] Timeline(string timelineFile, Action<GlobalAppSettings>? settings = null)
     {
         _ = Server.Value;
-        return Run(host => host.Timeline(timelineFile, new DateTime(2026, 12, 1), new DateTime(2026, 12, 2)))
+        return Run(host =>
+            {
+                settings?.Invoke(host.Services.GetRequiredService<GlobalAppSettings>());
+                host.Timeline(timelineFile, new DateTime(2026, 12, 1), new DateTime(2026, 12, 2));
+            })
             .Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
     }
 

@@ -44,7 +44,8 @@ public class ExchangeCalendarActivityFetcher : IActivityFetcher
   {
     Func<Group> createGroup = () => this.timelineEntityFactory.Create<Group>(timeline);
     Func<Activity> createActivity = () => this.timelineEntityFactory.Create<Activity>(timeline);
-    List<Activity> activities = this.office365CalendarService.EnumerateAsync(startDate, endDate, createGroup, createActivity, this.globalAppSettings.ActivityOptions.IncludePrivateTitles, this.globalAppSettings.ActivityOptions.IncludeAllDayEvents, this.globalAppSettings.ActivityOptions.UseLocalTimeZone, default(CancellationToken)).GetAwaiter().GetResult();
+    this.credentials.SetGlobalCredentialsFromTimelineOptions((ExchangeCalendarTimeline)timeline);
+    List<Activity> activities = this.office365CalendarService.EnumerateAsync((ExchangeCalendarTimeline)timeline, startDate, endDate, createGroup, createActivity, this.globalAppSettings.ActivityOptions.IncludePrivateTitles, this.globalAppSettings.ActivityOptions.IncludeAllDayEvents, this.globalAppSettings.ActivityOptions.UseLocalTimeZone, default(CancellationToken)).GetAwaiter().GetResult();
     if (activities == null || activities.Count < 0)
     {
       yield break;

@@ -58,7 +58,8 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
         {
           Func<Group> createGroup = () => this.timelineEntityFactory.Create<Group>(timeline);
           Func<Activity> createActivity = () => this.timelineEntityFactory.Create<Activity>(timeline);
-          List<Activity> list = this.office365CalendarService.EnumerateAsync(startDate, endDate, createGroup, createActivity, this.globalAppSettings.ActivityOptions.IncludePrivateTitles, this.globalAppSettings.ActivityOptions.IncludeAllDayEvents, this.globalAppSettings.ActivityOptions.UseLocalTimeZone, default(CancellationToken)).GetAwaiter().GetResult();
+          this.credentials.SetGlobalCredentialsFromTimelineOptions((ExchangeCalendarTimeline)timeline);
+          List<Activity> list = this.office365CalendarService.EnumerateAsync((ExchangeCalendarTimeline)timeline, startDate, endDate, createGroup, createActivity, this.globalAppSettings.ActivityOptions.IncludePrivateTitles, this.globalAppSettings.ActivityOptions.IncludeAllDayEvents, this.globalAppSettings.ActivityOptions.UseLocalTimeZone, default(CancellationToken)).GetAwaiter().GetResult();
           Activity[] value = ((list == null) ? null : list.ToArray());
           DayViewLoadResult value2 = new DayViewLoadResult(value, new Folder[0], null);
           obj[timeline] = value2;

@@ -70,7 +70,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             throw new Exception("Username or authentication token is required");
         }
 
-        static Activity[] GetEvents(
+        internal static Activity[] GetEvents(
             Func<Activity> getNewActivity,
             Func<Group> createGroup,
             CalendarWithItems[] calendarsWithItems,

@@ -1,6 +1,11 @@
 using Finkit.ManicTime.Client.Main.Logic;
 using Finkit.ManicTime.Client.Timelines.Messaging;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Plugins.Activities;
+using Finkit.ManicTime.Plugins.Groups;
 using Finkit.ManicTime.Plugins.Timelines;
+using Finkit.ManicTime.Shared.AppSettings;
+using Finkit.ManicTime.Shared.DayStartShifting;
 using Finkit.ManicTime.Shared.Helpers;
 using Finkit.ManicTime.Shared.TimeProviders;
 using ManicTime.Office365Calendar;
@@ -21,10 +26,12 @@ public class Office365CalendarService
     private readonly TimelinesMessageClient timelinesMessageClient;
     private readonly DataAccessApi dataAccessApi;
     private readonly TimeProvider timeProvider;
+    private readonly GlobalAppSettings globalAppSettings;
 
     public Office365CalendarService(Office365Credentials globCredentials, Office365Authentication authentication, TimelinesMessageClient timelinesMessageClient,
-        DataAccessApi dataAccessApi, TimeProvider timeProvider)
+        DataAccessApi dataAccessApi, TimeProvider timeProvider, GlobalAppSettings globalAppSettings)
     {
+        this.globalAppSettings = globalAppSettings;
         this.globCredentials = globCredentials;
         this.authentication = authentication;
         this.timelinesMessageClient = timelinesMessageClient;
@@ -53,6 +60,44 @@ public class Office365CalendarService
         {
             yield return new CalendarWithItems(calendar, await calendars.StreamItems(calendar.Id, from, to).ToArrayAsync());
         }
+    }
+
+    /// <summary>
+    /// The activities of the timeline's calendars over the host days from <paramref name="startDate"/> to
+    /// <paramref name="endDate"/>, a day at a time, as the importer maps them; private events without their titles
+    /// unless <paramref name="includePrivateTitles"/>, all-day events only if <paramref name="includeAllDayEvents"/>,
+    /// in this computer's time zone if <paramref name="useLocalTimeZone"/>, else in the calendars'.
+    /// </summary>
+    public async Task<List<Activity>> EnumerateAsync(ExchangeCalendarTimeline timeline, int startDate, int endDate,
+        Func<Group> createGroup, Func<Activity> createActivity, bool includePrivateTitles, bool includeAllDayEvents,
+        bool useLocalTimeZone, CancellationToken cancellationToken)
+    {
+        var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
+        var activities = new List<Activity>();
+        for (var day = startDate; day <= endDate; day++)
+        {
+            var from = day.AsStartDateTime(dayStartShift);
+            var to = day.AsEndDateTime(dayStartShift);
+            var calendarsWithItems = await GetSelectedCalendarsWithItems(from.AddDays(-1), to.AddDays(1), timeline)
+                .Select(calendar => calendar with
+                {
+                    Items = calendar.Items
+                        .Where(item => includeAllDayEvents || !item.IsAllDay)
+                        .Select(item => includePrivateTitles || item.Sensitivity != "private"
+                            ? item
+                            : item with { Subject = Translation.Current[TranslationKeys.PrivateEvent], Location = null, Categories = null })
+                        .ToArray(),
+                })
+                .ToArrayAsync(cancellationToken).ConfigureAwait(false);
+            var timeZone = useLocalTimeZone
+                ? new Office365TimeZone { TimeZone = TimeZoneInfo.Local.Id }
+                : await GetTimezoneSetting(timeline).ConfigureAwait(false);
+
+            activities.AddRange(ExchangeCalendarImporter.GetEvents(createActivity, createGroup, calendarsWithItems, from, to,
+                dayStartShift, timeZone, timeline.SelectedCalendars.IsNullOrEmpty()));
+        }
+
+        return activities;
     }
 
     public async Task<Office365CalendarData[]> GetCalendars(ExchangeCalendarTimeline? timeline = null)

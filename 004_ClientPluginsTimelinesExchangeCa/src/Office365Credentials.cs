@@ -6,6 +6,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar;
 
 public class Office365Credentials
 {
+    /// <summary>The timeline properties of the legacy sign-in (EWS, user name and password) that the importer reads.</summary>
+    public const string UserPropertyKey = "Username";
+    public const string TokenPropertyKey = "EncryptedPassword";
+
     public Office365Credentials(
         DateTimeOffset validUntilUtc,
         string accessToken,
@@ -57,7 +61,7 @@ public class Office365Credentials
         }
 
         AccessToken = timeline.AccessToken;
-        SerializedTokenCache = timeline.SerializedTokenCache.Select(a => (byte)a).ToArray();
+        SerializedTokenCache = timeline.SerializedTokenCache?.Select(a => (byte)a).ToArray();
         SerializedTokenCacheFormat = timeline.SerializedTokenCacheFormat;
     }
 }

@@ -50,6 +50,7 @@ public sealed class CalendarDataServer : IDisposable
     {
         var path = request.Url!.AbsolutePath.TrimEnd('/');
         var google = data["google"]!;
+        var graph = data["graph"]!;
         if (request.Headers["Authorization"] != $"Bearer {data["token"]}")
             return Error(401, "Unauthorized");
         if (path.EndsWith("/users/me/calendarList"))
@@ -61,6 +62,17 @@ public sealed class CalendarDataServer : IDisposable
             return google["events"]![Uri.UnescapeDataString(events.Groups[1].Value)] is JsonArray items
                 ? (200, new JsonObject { ["items"] = Overlapping(items, request.QueryString["timeMin"], request.QueryString["timeMax"], GoogleTime) })
                 : Error(404, "Not Found");
+        }
+
+        if (path.EndsWith("/me/calendars"))
+            return (200, new JsonObject { ["value"] = graph["calendars"]!.DeepClone() });
+        if (path.EndsWith("/me/mailboxSettings/timeZone"))
+            return (200, new JsonObject { ["value"] = graph["timeZone"]!.DeepClone() });
+        if (Regex.Match(path, "/me/calendars/([^/]+)/calendarView$") is { Success: true } view)
+        {
+            return graph["events"]![Uri.UnescapeDataString(view.Groups[1].Value)] is JsonArray items
+                ? (200, new JsonObject { ["value"] = Overlapping(items, request.QueryString["startDateTime"], request.QueryString["endDateTime"], GraphTime) })
+                : Error(404, "ErrorItemNotFound");
         }
 
         return Error(404, "Not Found");
@@ -75,6 +87,13 @@ public sealed class CalendarDataServer : IDisposable
         var start = from != null ? DateTimeOffset.Parse(from) : DateTimeOffset.MinValue;
         var end = to != null ? DateTimeOffset.Parse(to) : DateTimeOffset.MaxValue;
         return new JsonArray(events.Where(e => time(e!["end"]!) > start && time(e!["start"]!) < end).Select(e => e!.DeepClone()).ToArray());
+    }
+
+    /// <summary>A Graph event time: its dateTime in its timeZone.</summary>
+    private static DateTimeOffset GraphTime(JsonNode time)
+    {
+        var clock = DateTime.Parse((string)time["dateTime"]!);
+        return new DateTimeOffset(clock, TimeZoneInfo.FindSystemTimeZoneById((string)time["timeZone"]!).GetUtcOffset(clock));
     }
 
     /// <summary>A Google event time: its dateTime, or for an all-day event its date (UTC midnight).</summary>

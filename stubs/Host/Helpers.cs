@@ -11,6 +11,8 @@ namespace Finkit.ManicTime.Shared.Helpers
 
     public static class EnumerableHelper
     {
+        public static bool IsNullOrEmpty<T>(this IEnumerable<T>? items) => items == null || !items.Any();
+
         public static void Each<T>(this IEnumerable<T> items, Action<T> action)
         {
             foreach (var item in items)
@@ -29,8 +31,33 @@ namespace Finkit.ManicTime.Shared.Helpers
         /// <summary>"#rrggbb" as an opaque ARGB number.</summary>
         public static int ToArgb(string color) => unchecked((int)0xFF000000) | ToRgb(color);
 
+        public static int RgbValuesToColor(int red, int green, int blue) => (red << 16) | (green << 8) | blue;
+
         /// <summary>"#rrggbb" as an RGB number.</summary>
         public static int ToRgb(string color) => int.Parse(color.TrimStart('#'), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
+    }
+
+    public static class SharedDateTimeHelper
+    {
+        public static string FormatIso8601(DateTimeOffset time) => time.ToString("o", CultureInfo.InvariantCulture);
+    }
+}
+
+namespace Finkit.ManicTime.Client.Main.Logic
+{
+    public static class ClientColorHelper
+    {
+        public static System.Windows.Media.Color FromArgb(int argb) =>
+            System.Windows.Media.Color.FromArgb((byte)(argb >> 24), (byte)(argb >> 16), (byte)(argb >> 8), (byte)argb);
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Logging
+{
+    /// <summary>The host's log: here, standard error.</summary>
+    public static class ApplicationLog
+    {
+        public static void WriteError(Exception error) => Console.Error.WriteLine($"error: {error.Message}");
     }
 }
 

@@ -18,6 +18,8 @@ namespace Finkit.ManicTime.Shared.AppSettings
             set => WindowsDayStartShiftHelper.CurrentShift = value;
         }
 
+        public Finkit.ManicTime.Shared.Time.ActivityOptions ActivityOptions { get; } = new();
+
         public IGlobalAppSettingsSnapshot GetSnapshot(object? owner = null, bool reload = false) => new Snapshot(DayStartShift);
 
         private sealed record Snapshot(TimeSpan DayStartShift) : IGlobalAppSettingsSnapshot
@@ -46,5 +48,36 @@ namespace Finkit.ManicTime.Shared.DayStartShifting
 
         /// <summary>The time as the settings' days see it, where each day starts at midnight.</summary>
         public static DateTime FromUnshiftedDateTime(this DateTime time) => time - CurrentShift;
+
+        /// <summary>The time as days of the shift see it, where each day starts at midnight.</summary>
+        public static DateTime GetShiftedTime(this DateTime time, TimeSpan dayStartShift) => time - dayStartShift;
+    }
+}
+
+namespace Finkit.ManicTime.Shared.Time
+{
+    /// <summary>How calendar timelines show their events.</summary>
+    public class ActivityOptions
+    {
+        public bool ShowActivitiesInTimeline { get; set; } = true;
+
+        public bool IncludePrivateTitles { get; set; }
+
+        public bool IncludeAllDayEvents { get; set; } = true;
+
+        /// <summary>Events in this computer's time zone, rather than in their calendar's.</summary>
+        public bool UseLocalTimeZone { get; set; }
+    }
+}
+
+namespace Finkit.ManicTime.Shared.TimeProviders
+{
+    public static class TimeProviderHelper
+    {
+        public static DateTime GetUtcDateTimeNow(this TimeProvider timeProvider, DateTimeKind kind) =>
+            DateTime.SpecifyKind(timeProvider.GetUtcNow().UtcDateTime, kind);
+
+        /// <summary>A UTC time as the clock of this computer shows it.</summary>
+        public static DateTime ToClockLocalTime(this DateTime utcTime) => DateTime.SpecifyKind(utcTime, DateTimeKind.Utc).ToLocalTime();
     }
 }

@@ -73,6 +73,9 @@ namespace Finkit.ManicTime.Plugins.Timelines
 
         public TimelineState State { get; set; }
 
+        /// <summary>When the timeline was last saved.</summary>
+        public long Timestamp { get; set; }
+
         public T GetPropertyValueOrDefault<T>(string key) =>
             Properties.TryGetValue(key, out var value) && value is T typed ? typed : default!;
     }

@@ -136,6 +136,8 @@ namespace Finkit.ManicTime.Client.Views
     {
         public const string HelpAddGoogleTimeline = "help/add-google-calendar-timeline";
 
+        public const string HelpAddExchangeTimeline = "help/add-exchange-calendar-timeline";
+
         public const string AuthenticationIssues = "help/authentication-issues";
     }
 }

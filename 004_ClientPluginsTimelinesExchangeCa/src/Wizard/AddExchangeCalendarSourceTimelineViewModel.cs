@@ -3,13 +3,13 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
-using Oblatix.ManicTime.Client.Main.Views;
-using Oblatix.ManicTime.Client.Views;
-using Oblatix.ManicTime.Common;
-using Oblatix.ManicTime.Common.Core;
-using Oblatix.ManicTime.Common.Localization;
-using Oblatix.ManicTime.Shared.Helpers;
-using Oblatix.ManicTime.Shared.Logging;
+using Finkit.ManicTime.Client.Main.Views;
+using Finkit.ManicTime.Client.Views;
+using Finkit.ManicTime.Common;
+using Finkit.ManicTime.Common.Core;
+using Finkit.ManicTime.Common.Localization;
+using Finkit.ManicTime.Shared.Helpers;
+using Finkit.ManicTime.Shared.Logging;
 
 namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 {
@@ -213,7 +213,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 
 				ShowCancelButton = true;
 
-				await authentication.RefreshTokenSilentlyAsync(shouldDisplayPopup: !shouldCheckSoftAuthentication, cancellationTokenSource.Token).ConfigureAwait(false);
+				await authentication.RefreshTokenSilentlyAsync(shouldAuthenticate: !shouldCheckSoftAuthentication, cancellationTokenSource.Token).ConfigureAwait(false);
 
 				await GetCalendars()
 					.ConfigureAwait(false);
@@ -294,8 +294,8 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 				ExchangeCalendarTimeline timeline;
 				if (State.EditedTimeline == null)
 				{
-					timeline = (ExchangeCalendarTimeline)timelineFactory.Create("exchange_calendar", "exchange_calendar");
-					timeline.SourceTypeName = "exchange_calendar";
+					timeline = (ExchangeCalendarTimeline)timelineFactory.Create(ExchangeCalendarLoaderPluginConstants.TimelineTypeName, ExchangeCalendarLoaderPluginConstants.TimelineTypeName);
+					timeline.SourceTypeName = ExchangeCalendarLoaderPluginConstants.SourceTypeName;
 				}
 				else
 					timeline = (ExchangeCalendarTimeline)State.EditedTimeline;
