@@ -1,5 +1,5 @@
+using ClientPlugins.Timelines.OutlookCalendar.Wizard;
 using ManicTime;
-using ManicTime.Api.Timelines;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ClientPlugins.Timelines.OutlookCalendar;
@@ -10,5 +10,6 @@ public class OutlookCalendarPluginServiceConfigurator : IServiceConfigurator
     {
         services.AddSingleton<OutlookCalendarDayViewLoader>();
         services.AddSingleton<OutlookCalendarActivityFetcher>();
+        services.AddTransient<AddOutlookCalendarSourceTimelineViewModel>();
     }
 }

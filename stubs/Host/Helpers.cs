@@ -37,6 +37,12 @@ namespace Finkit.ManicTime.Shared.Helpers
         public static int ToRgb(string color) => int.Parse(color.TrimStart('#'), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
     }
 
+    public static class RandomColorGenerator
+    {
+        /// <summary>An RGB colour that looks random but is always the same for the same name.</summary>
+        public static int GetRandomColor(string name) => name.Aggregate(17, (hash, c) => unchecked(hash * 31 + c)) & 0xFFFFFF;
+    }
+
     public static class SharedDateTimeHelper
     {
         public static string FormatIso8601(DateTimeOffset time) => time.ToString("o", CultureInfo.InvariantCulture);
@@ -54,10 +60,10 @@ namespace Finkit.ManicTime.Client.Main.Logic
 
 namespace Finkit.ManicTime.Shared.Logging
 {
-    /// <summary>The host's log: here, standard error.</summary>
+    /// <summary>The host's log: here, the trace listeners.</summary>
     public static class ApplicationLog
     {
-        public static void WriteError(Exception error) => Console.Error.WriteLine($"error: {error.Message}");
+        public static void WriteError(Exception error) => System.Diagnostics.Trace.TraceError(error.ToString());
     }
 }
 
