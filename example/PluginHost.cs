@@ -24,7 +24,7 @@ namespace Example;
 public class PluginHost
 {
     /// <summary>The plug-in assemblies, as the host finds them in its plug-in folder.</summary>
-    public static readonly string[] PluginAssemblies = ["AffinitySuite", "NewOutlook", "Brave", "GoogleCalendar", "ExchangeCalendar", "OutlookCalendar"];
+    public static readonly string[] PluginAssemblies = ["AffinitySuite", "NewOutlook", "Brave", "GoogleCalendar", "ExchangeCalendar", "OutlookCalendar", "CustomTitle"];
 
     private static readonly DateTime FirstDay = new(2000, 1, 1);
 

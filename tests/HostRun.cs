@@ -19,11 +19,14 @@ public static class HostRun
 
     public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "data", name);
 
+    /// <summary>What the job printed, its failures too, after what the start printed.</summary>
     public static string Run(Action<PluginHost> job)
     {
         var output = new StringWriter();
-        job(new PluginHost(output, output));
-        return output.ToString();
+        var host = new PluginHost(output, output);
+        var started = output.GetStringBuilder().Length;
+        job(host);
+        return output.ToString()[started..];
     }
 
     public static string Window(nint handle) => Run(host => host.Window(Desktop, handle));

@@ -33,6 +33,32 @@ public class JumpListRecentFileRetriever
         _processIdApplicationIdCache = new LruCache<int, string>(20, TimeSpan.FromHours(1));
     }
 
+    /// <summary>
+    /// The path of the recent file named <paramref name="documentGroup"/>: from the jump list that the process is known
+    /// to write, else from all recent jump lists, remembering for the process the one that answers. Definite where no
+    /// file is found or the file was used lately; one used earlier may yet give way to the file being opened.
+    /// </summary>
+    public (string? path, bool isDefinite) GetRecentFilePathDocument(string documentGroup, int processId)
+    {
+        var entry = GetEntryForProcess(processId);
+        var (applicationId, path, timestampLocal) = entry != null
+            ? PopSpecificJumpList(entry, documentGroup)
+            : PopWithDefaultJumpList(documentGroup);
+        if (path == null)
+        {
+            return (null, true);
+        }
+
+        if (!IgnoreProcessIdApplicationIds.Contains(applicationId))
+        {
+            _processIdApplicationIdCache[processId] = applicationId;
+        }
+
+        // Jump lists keep UTC times, but some applications write their local time: read like local time, a use within
+        // this much of now counts as lately.
+        return (path, timestampLocal >= DateTime.Now - InterpretLastUseUtcLikeLocalTime);
+    }
+
     private (string path, string? title, DateTime? timestampLocal) PopWithDefaultJumpList(string currentApplicationPath)
     {
         UpdateIfNeeded();

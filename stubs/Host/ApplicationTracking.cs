@@ -43,6 +43,29 @@ namespace ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking
         public int? ProductMajorPart { get; set; }
     }
 
+    /// <summary>The document of an application window, kept for as long as its cache option says.</summary>
+    public class DocumentCache
+    {
+        private readonly ApplicationInfo application;
+        private readonly DocumentCacheOption cacheOption;
+
+        public DocumentCache(ApplicationInfo applicationInfo, DocumentInfo documentInfo, DocumentCacheOption cacheOption)
+        {
+            application = applicationInfo;
+            Document = documentInfo;
+            this.cacheOption = cacheOption;
+        }
+
+        public DocumentInfo Document { get; }
+
+        /// <summary>Whether the document may still be used: not with <see cref="DocumentCacheOption.None"/>.</summary>
+        public bool IsUpToDate() => cacheOption != DocumentCacheOption.None;
+
+        /// <summary>Whether the window is still that of the document: the same process and title.</summary>
+        public bool IsMatch(ApplicationInfo applicationInfo) =>
+            applicationInfo.ProcessName == application.ProcessName && applicationInfo.WindowTitle == application.WindowTitle;
+    }
+
     public class ApplicationInfo
     {
         public string ProcessName { get; set; } = "";

@@ -37,6 +37,26 @@ namespace Finkit.ManicTime.Shared.Helpers
         public static int ToRgb(string color) => int.Parse(color.TrimStart('#'), NumberStyles.HexNumber, CultureInfo.InvariantCulture);
     }
 
+    public static class IOHelper
+    {
+        /// <summary>Runs the action, again after a pause while it fails on a file in use, up to five times.</summary>
+        public static void PerformIOActionWithRetry(Action action)
+        {
+            for (var attempt = 1; ; attempt++)
+            {
+                try
+                {
+                    action();
+                    return;
+                }
+                catch (System.IO.IOException) when (attempt < 5)
+                {
+                    Thread.Sleep(100 * attempt);
+                }
+            }
+        }
+    }
+
     public static class RandomColorGenerator
     {
         /// <summary>An RGB colour that looks random but is always the same for the same name.</summary>
@@ -64,6 +84,8 @@ namespace Finkit.ManicTime.Shared.Logging
     public static class ApplicationLog
     {
         public static void WriteError(Exception error) => System.Diagnostics.Trace.TraceError(error.ToString());
+
+        public static void WriteInfo(string format, params object?[] args) => System.Diagnostics.Trace.TraceInformation(format, args);
     }
 }
 

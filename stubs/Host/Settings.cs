@@ -2,29 +2,90 @@
 namespace Finkit.ManicTime.Shared.AppSettings
 {
     using Finkit.ManicTime.Shared.DayStartShifting;
+    using Finkit.ManicTime.Shared.Logging;
 
     public interface IGlobalAppSettingsSnapshot
     {
         TimeSpan GetDayStartShift();
+
+        T? Get<T>(string key);
+
+        /// <summary>The host's data folder.</summary>
+        string DataDir();
+    }
+
+    public static class AppSettinsKeyNames
+    {
+        public const string JumpListRetrieverEnabled = "JumpListRetrieverEnabled";
     }
 
     /// <summary>The host's settings, one for the whole program; tests set them through the plain properties.</summary>
     public class GlobalAppSettings
     {
+        private bool? jumpListRetrieverEnabled;
+
+        private event Action<IGlobalAppSettingsSnapshot>? Changed;
+
         /// <summary>When a day starts after midnight (zero by default).</summary>
         public TimeSpan DayStartShift
         {
             get => WindowsDayStartShiftHelper.CurrentShift;
-            set => WindowsDayStartShiftHelper.CurrentShift = value;
+            set
+            {
+                WindowsDayStartShiftHelper.CurrentShift = value;
+                Changed?.Invoke(GetSnapshot());
+            }
         }
+
+        /// <summary>Whether the recent file of a document is looked up in the jump lists (unset by default).</summary>
+        public bool? JumpListRetrieverEnabled
+        {
+            get => jumpListRetrieverEnabled;
+            set
+            {
+                jumpListRetrieverEnabled = value;
+                Changed?.Invoke(GetSnapshot());
+            }
+        }
+
+        /// <summary>The host's data folder (the current folder by default).</summary>
+        public string DataDirectory { get; set; } = Environment.CurrentDirectory;
 
         public Finkit.ManicTime.Shared.Time.ActivityOptions ActivityOptions { get; } = new();
 
-        public IGlobalAppSettingsSnapshot GetSnapshot(object? owner = null, bool reload = false) => new Snapshot(DayStartShift);
+        public IGlobalAppSettingsSnapshot GetSnapshot(object? owner = null, bool reload = false) =>
+            new Snapshot(DayStartShift, DataDirectory, new Dictionary<string, object?> { [AppSettinsKeyNames.JumpListRetrieverEnabled] = JumpListRetrieverEnabled });
 
-        private sealed record Snapshot(TimeSpan DayStartShift) : IGlobalAppSettingsSnapshot
+        /// <summary>Hands every new snapshot to the handler until disposed; what the handler throws is logged.</summary>
+        public IDisposable SafeSubscribe<T>(Action<T> handler) where T : IGlobalAppSettingsSnapshot
+        {
+            Action<IGlobalAppSettingsSnapshot> safeHandler = snapshot =>
+            {
+                try
+                {
+                    handler((T)snapshot);
+                }
+                catch (Exception ex)
+                {
+                    ApplicationLog.WriteError(ex);
+                }
+            };
+            Changed += safeHandler;
+            return new Subscription(() => Changed -= safeHandler);
+        }
+
+        private sealed record Snapshot(TimeSpan DayStartShift, string DataDirectory, Dictionary<string, object?> Values) : IGlobalAppSettingsSnapshot
         {
             public TimeSpan GetDayStartShift() => DayStartShift;
+
+            public T? Get<T>(string key) => Values.GetValueOrDefault(key) is T value ? value : default;
+
+            public string DataDir() => DataDirectory;
+        }
+
+        private sealed class Subscription(Action unsubscribe) : IDisposable
+        {
+            public void Dispose() => unsubscribe();
         }
     }
 }
@@ -72,6 +133,14 @@ namespace Finkit.ManicTime.Shared.Time
 
 namespace Finkit.ManicTime.Shared.TimeProviders
 {
+    /// <summary>The host's clock.</summary>
+    public class Clock
+    {
+        public static Clock System { get; } = new();
+
+        public DateTime DateTimeToday() => DateTime.Today;
+    }
+
     public static class TimeProviderHelper
     {
         public static DateTime GetUtcDateTimeNow(this TimeProvider timeProvider, DateTimeKind kind) =>
