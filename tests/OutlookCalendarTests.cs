@@ -13,8 +13,8 @@ public class OutlookCalendarTests
             """{ "type": "ManicTime/OutlookCalendar", "OutlookCalendars": [ { "Name": "Calendar", "Color": 255 } ] }"""));
 
         Assert.Equal(4, output.Length);
-        Assert.StartsWith("day view failed:", output[1]);
-        Assert.StartsWith("activity search failed:", output[3]);
+        Assert.Equal("day view failed: COM Interop is not supported on this platform.", output[1]);
+        Assert.Equal("activity search failed: COM Interop is not supported on this platform.", output[3]);
     }
 
     [Fact]

@@ -50,7 +50,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
         catch (COMException e)
         {
           ApplicationLog.WriteError(e);
-          outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application"));
+          outlook = Activator.CreateInstance(Type.GetTypeFromProgID("Outlook.Application", true)!);
         }
         var session = InvokeMember(outlook, "Session", BindingFlags.GetProperty);
         OutlookGroups groups = new OutlookGroups();
