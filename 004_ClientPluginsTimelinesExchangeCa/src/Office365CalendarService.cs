@@ -73,28 +73,28 @@ public class Office365CalendarService
         bool useLocalTimeZone, CancellationToken cancellationToken)
     {
         var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
+        var calendarsWithItems = await GetSelectedCalendarsWithItems(
+                startDate.AsStartDateTime(dayStartShift).AddDays(-1), endDate.AsEndDateTime(dayStartShift).AddDays(1), timeline)
+            .Select(calendar => calendar with
+            {
+                Items = calendar.Items
+                    .Where(item => includeAllDayEvents || !item.IsAllDay)
+                    .Select(item => includePrivateTitles || item.Sensitivity != "private"
+                        ? item
+                        : item with { Subject = Translation.Current[TranslationKeys.PrivateEvent], Location = null, Categories = null })
+                    .ToArray(),
+            })
+            .ToArrayAsync(cancellationToken).ConfigureAwait(false);
+        var timeZone = useLocalTimeZone
+            ? new Office365TimeZone { TimeZone = TimeZoneInfo.Local.Id }
+            : await GetTimezoneSetting(timeline).ConfigureAwait(false);
+
         var activities = new List<Activity>();
         for (var day = startDate; day <= endDate; day++)
         {
-            var from = day.AsStartDateTime(dayStartShift);
-            var to = day.AsEndDateTime(dayStartShift);
-            var calendarsWithItems = await GetSelectedCalendarsWithItems(from.AddDays(-1), to.AddDays(1), timeline)
-                .Select(calendar => calendar with
-                {
-                    Items = calendar.Items
-                        .Where(item => includeAllDayEvents || !item.IsAllDay)
-                        .Select(item => includePrivateTitles || item.Sensitivity != "private"
-                            ? item
-                            : item with { Subject = Translation.Current[TranslationKeys.PrivateEvent], Location = null, Categories = null })
-                        .ToArray(),
-                })
-                .ToArrayAsync(cancellationToken).ConfigureAwait(false);
-            var timeZone = useLocalTimeZone
-                ? new Office365TimeZone { TimeZone = TimeZoneInfo.Local.Id }
-                : await GetTimezoneSetting(timeline).ConfigureAwait(false);
-
-            activities.AddRange(ExchangeCalendarImporter.GetEvents(createActivity, createGroup, calendarsWithItems, from, to,
-                dayStartShift, timeZone, timeline.SelectedCalendars.IsNullOrEmpty()));
+            activities.AddRange(ExchangeCalendarImporter.GetEvents(createActivity, createGroup, calendarsWithItems,
+                day.AsStartDateTime(dayStartShift), day.AsEndDateTime(dayStartShift), dayStartShift, timeZone,
+                timeline.SelectedCalendars.IsNullOrEmpty()));
         }
 
         return activities;
