@@ -157,7 +157,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
         {
             group.DisplayName = calendarName;
             group.DisplayKey = group.DisplayName;
-            group.Color = calendarColor != null
+            group.Color = !calendarColor.IsNullOrEmpty()
                 ? ColorHelper.ToRgb(calendarColor)
                 : ColorHelper.RgbValuesToColor(125, 125, 125);
             group.SourceId = calendarName;
