@@ -129,7 +129,14 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
                 this.Title = string.IsNullOrEmpty(this.State.EditedTimeline.DisplayName)
                             ? Translation.Current["cl-gcals45lg"]
                             : this.State.EditedTimeline.DisplayName;
-                await this.RefreshCalendars();
+                try
+                {
+                    await this.RefreshCalendars();
+                }
+                catch (Exception ex)
+                {
+                    this.Error = ex;
+                }
             }
             this.AuthorizeCommand.CanExecute = !editMode;
         }
@@ -218,7 +225,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar.Wizard
 
 		            timeline.DisplayName = string.IsNullOrEmpty(this.Title) ? Translation.Current["enter-name"] : this.Title;
 		            timeline.UpdateInterval = TimeSpan.FromMinutes(5);
-		            var selectedCalendars = this.CalendarList.Where(x => x.IsChecked).ToArray();
+		            var selectedCalendars = (this.CalendarList ?? new GoogleCalendarListItem[0]).Where(x => x.IsChecked).ToArray();
 		            if (!selectedCalendars.Any())
 		            {
 			            this.Error = new ArgumentException("cl-gcals427v");
