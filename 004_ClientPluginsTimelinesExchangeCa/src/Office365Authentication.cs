@@ -70,6 +70,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                 if (!(e is MsalUiRequiredException))
                 {
                     ApplicationLog.WriteError(e);
+                    throw;
                 }
                 else
                 {

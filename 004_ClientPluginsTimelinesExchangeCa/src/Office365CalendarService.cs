@@ -132,7 +132,7 @@ public class Office365CalendarService
 
     private async Task EnsureAuthenticated(ExchangeCalendarTimeline? timeline, CancellationToken cancellation = default)
     {
-        if (globCredentials.ValidUntilUtc.Add(TimeSpan.FromMinutes(1)) < timeProvider.GetUtcDateTimeNow(DateTimeKind.Utc))
+        if (globCredentials.ValidUntilUtc.Subtract(TimeSpan.FromMinutes(1)) < timeProvider.GetUtcDateTimeNow(DateTimeKind.Utc))
         {
             if (globCredentials.SerializedTokenCache == null)
                 await authentication.AuthenticateAsync(cancellation).ConfigureAwait(false);

@@ -27,7 +27,14 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
                 MaxEntriesReturnedSpecified = true,
             };
 
-            return ItemsGet(exchangeServiceClient, calendarView);
+            try
+            {
+                return ItemsGet(exchangeServiceClient, calendarView);
+            }
+            finally
+            {
+                exchangeServiceClient.Abort();
+            }
         }
 
         private static IEnumerable<CalendarItemType> ItemsGet(ExchangeServicePortTypeClient exchangeServiceClient, CalendarViewType calendarView)

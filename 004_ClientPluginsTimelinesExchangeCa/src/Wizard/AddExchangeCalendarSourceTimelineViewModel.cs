@@ -224,6 +224,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 			{
 				Error = exception;
 				ConnectionStatusVisible = true;
+				shouldCheckSoftAuthentication = false;
 				Application.Current.Dispatcher.Invoke(() => TestConnectionCommand.CanExecute = true);
 				ApplicationLog.WriteError(exception);
 				CalendarListVisible = false;
@@ -321,7 +322,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 				timeline.Properties.TryRemove(Office365Credentials.TokenPropertyKey, out _);
 				timeline.SourceAddress = "";
 
-				var checkedItems = CalendarList.Where(c => c.IsChecked).ToArray();
+				var checkedItems = (CalendarList ?? new Office365CalendarViewModelItem[0]).Where(c => c.IsChecked).ToArray();
 
 				if (checkedItems.Any() == false)
 				{
