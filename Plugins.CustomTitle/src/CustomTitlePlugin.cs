@@ -48,7 +48,7 @@ namespace Plugins.CustomTitle
 
                 if(File.Exists(newFilePath) == false)
                 {
-                    EnsireDirectoryForFile(newFilePath);
+                    EnsureDirectoryForFile(newFilePath);
                     File.Move(oldFilePath, newFilePath);
                     return; //target file does not exist, just move the old file
                 }
@@ -73,7 +73,7 @@ namespace Plugins.CustomTitle
                 if(File.Exists(filePath))
                     return;
 
-                EnsireDirectoryForFile(filePath);
+                EnsureDirectoryForFile(filePath);
                 File.WriteAllText(filePath, Resource.ResourceText);
                 ApplicationLog.WriteInfo("Created default custom title rules file {0}", filePath);
             }
@@ -83,7 +83,7 @@ namespace Plugins.CustomTitle
             }
         }
 
-        private static void EnsireDirectoryForFile(string? filePath)
+        private static void EnsureDirectoryForFile(string? filePath)
         {
             var folder = Path.GetDirectoryName(filePath);
             if(folder == null)

@@ -135,16 +135,16 @@ public class CustomTitleRetreiver : IDocumentRetreiver, IDisposable
 				{
 					if (jumpListRecentFileRetriever.IsEnabled)
 					{
-						var (item1, isDefinite) = jumpListRecentFileRetriever.GetRecentFilePathDocument(documentGroup, application.ProcessId!.Value);
+						var (recentFilePath, isDefinite) = jumpListRecentFileRetriever.GetRecentFilePathDocument(documentGroup, application.ProcessId!.Value);
 						documentInfo = new DocumentInfo
 						{
 							DocumentGroupName = documentGroup,
-							DocumentName = item1 ?? documentFile,
+							DocumentName = recentFilePath ?? documentFile,
 							DocumentType = "Document"
 						};
 						if (isDefinite)
 						{
-							if (item1 != null || recentFileCache.CheckJumpListFileRetryExceeded(true))
+							if (recentFilePath != null || recentFileCache.CheckJumpListFileRetryExceeded(true))
 								recentFileCache.Cache(application, documentInfo);
 						}
 					}

@@ -17,7 +17,7 @@ public static partial class JumpListReader
     private static byte[] ReadDestListStream(byte[] packageBytes)
     {
         var lockBytes = CreateILockBytesOnHGlobal(0, true);
-        IStorageOpener? storage = null;
+        IStorage? storage = null;
         IStream? stream = null;
         try
         {
@@ -25,8 +25,7 @@ public static partial class JumpListReader
             storage = StgOpenStorageOnILockBytes(lockBytes, 0, StgmReadShareExclusive, 0, 0);
             try
             {
-                // The declared OpenStream takes IStorage's CreateStream slot; OpenStreamByPointer is its OpenStream.
-                stream = storage.OpenStreamByPointer(DestListStreamName, 0, StgmReadShareExclusive, 0);
+                stream = storage.OpenStream(DestListStreamName, 0, StgmReadShareExclusive, 0);
             }
             catch (COMException ex) when (ex.HResult == StgEFileNotFound)
             {

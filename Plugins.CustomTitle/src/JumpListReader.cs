@@ -82,23 +82,23 @@ public static partial class JumpListReader
             return Array.Empty<JumpListEntry>();
         }
 
-        var uwp = BinaryPrimitives.ReadInt32LittleEndian(destList) == 1;
-        var pathLength = uwp ? 112 : 128;
-        var trailerLength = uwp ? 0 : 4;
+        var isVersion1 = BinaryPrimitives.ReadInt32LittleEndian(destList) == 1;
+        var pathLength = isVersion1 ? 112 : 128;
+        var trailerLength = isVersion1 ? 0 : 4;
         var items = new List<JumpListEntry>();
 
         for (int i = DestListHeaderSize; destList.Length - i >= pathLength + 2; i += blockLength)
         {
-            var blockBlock = destList.Slice(i);
-            textLength = BinaryPrimitives.ReadUInt16LittleEndian(blockBlock.Slice(pathLength)) * 2;
+            var block = destList.Slice(i);
+            textLength = BinaryPrimitives.ReadUInt16LittleEndian(block.Slice(pathLength)) * 2;
             blockLength = pathLength + 2 + textLength + trailerLength;
-            if (blockLength > blockBlock.Length)
+            if (blockLength > block.Length)
             {
                 break;
             }
 
-            text = Encoding.Unicode.GetString(blockBlock.Slice(pathLength + 2, textLength));
-            lastModified = BinaryPrimitives.ReadInt64LittleEndian(blockBlock.Slice(LastUsedUtcOffset));
+            text = Encoding.Unicode.GetString(block.Slice(pathLength + 2, textLength));
+            lastModified = BinaryPrimitives.ReadInt64LittleEndian(block.Slice(LastUsedUtcOffset));
             items.Add(new JumpListEntry(text, ToDateTime(lastModified)));
         }
 
@@ -111,13 +111,13 @@ public static partial class JumpListReader
             : DateTime.FromFileTimeUtc(fileTime);
 
     [DllImport("ole32.dll", EntryPoint = "CreateILockBytesOnHGlobal", PreserveSig = false)]
-    private static extern IByteRangeAccess CreateILockBytesOnHGlobal(
+    private static extern ILockBytes CreateILockBytesOnHGlobal(
         nint hGlobal,
         [MarshalAs(UnmanagedType.Bool)] bool deleteOnRelease);
 
     [DllImport("ole32.dll", EntryPoint = "StgOpenStorageOnILockBytes", PreserveSig = false)]
-    private static extern IStorageOpener StgOpenStorageOnILockBytes(
-        IByteRangeAccess lockBytes,
+    private static extern IStorage StgOpenStorageOnILockBytes(
+        ILockBytes lockBytes,
         nint priority,
         uint mode,
         nint exclude,
@@ -126,7 +126,7 @@ public static partial class JumpListReader
     [ComImport]
     [Guid("0000000a-0000-0000-C000-000000000046")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    private interface IByteRangeAccess
+    private interface ILockBytes
     {
         void ReadAt(ulong offset, [Out] [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] buffer, uint count, out uint read);
 
@@ -136,10 +136,10 @@ public static partial class JumpListReader
     [ComImport]
     [Guid("0000000b-0000-0000-C000-000000000046")]
     [InterfaceType(ComInterfaceType.InterfaceIsIUnknown)]
-    private interface IStorageOpener
+    private interface IStorage
     {
-        IStream OpenStream([MarshalAs(UnmanagedType.LPWStr)] string name, uint mode, uint reserved1, uint reserved2);
+        IStream CreateStream([MarshalAs(UnmanagedType.LPWStr)] string name, uint mode, uint reserved1, uint reserved2);
 
-        IStream OpenStreamByPointer([MarshalAs(UnmanagedType.LPWStr)] string name, nint reserved1, uint mode, uint reserved2);
+        IStream OpenStream([MarshalAs(UnmanagedType.LPWStr)] string name, nint reserved1, uint mode, uint reserved2);
     }
 }

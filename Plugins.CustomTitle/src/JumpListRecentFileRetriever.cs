@@ -42,8 +42,8 @@ public class JumpListRecentFileRetriever
     {
         var entry = GetEntryForProcess(processId);
         var (applicationId, path, timestampLocal) = entry != null
-            ? PopSpecificJumpList(entry, documentGroup)
-            : PopWithDefaultJumpList(documentGroup);
+            ? FindInJumpList(entry, documentGroup)
+            : FindInAllJumpLists(documentGroup);
         if (path == null)
         {
             return (null, true);
@@ -59,23 +59,23 @@ public class JumpListRecentFileRetriever
         return (path, timestampLocal >= DateTime.Now - InterpretLastUseUtcLikeLocalTime);
     }
 
-    private (string path, string? title, DateTime? timestampLocal) PopWithDefaultJumpList(string currentApplicationPath)
+    private (string applicationId, string? path, DateTime? timestampLocal) FindInAllJumpLists(string searchPath)
     {
         UpdateIfNeeded();
-        return FindMostRecent(currentApplicationPath, _items.Values.ToArray());
+        return FindMostRecent(searchPath, _items.Values.ToArray());
     }
 
-    private (string path, string? title, DateTime? timestampLocal) PopSpecificJumpList(RecentFileEntry item, string currentApplicationPath)
+    private (string applicationId, string? path, DateTime? timestampLocal) FindInJumpList(RecentFileEntry item, string searchPath)
     {
         UpdateIfNeeded(item);
 
-        var result = FindMostRecent(currentApplicationPath, item);
-        if (result.title != null)
+        var result = FindMostRecent(searchPath, item);
+        if (result.path != null)
         {
             return result;
         }
 
-        return PopWithDefaultJumpList(currentApplicationPath);
+        return FindInAllJumpLists(searchPath);
     }
 
     private RecentFileEntry? GetEntryForProcess(int processId)
@@ -89,16 +89,16 @@ public class JumpListRecentFileRetriever
         return _items.GetValueOrDefault(applicationId);
     }
 
-    private (string path, string? title, DateTime? timestampLocal) FindMostRecent(string searchPath, params RecentFileEntry[] entries)
+    private (string applicationId, string? path, DateTime? timestampLocal) FindMostRecent(string searchPath, params RecentFileEntry[] entries)
     {
         var match = entries
-            .SelectMany(entry => entry.JumpEntries.Select(jumpEntry => new { First = jumpEntry, Second = entry.Path }))
-            .Where(x => x.First.Path.Contains(searchPath, StringComparison.OrdinalIgnoreCase))
+            .SelectMany(entry => entry.JumpEntries.Select(jumpEntry => new { JumpEntry = jumpEntry, entry.ApplicationId }))
+            .Where(x => x.JumpEntry.Path.Contains(searchPath, StringComparison.OrdinalIgnoreCase))
             .Select(x =>
             {
                 try
                 {
-                    return new { First = x.First.Path, Second = Path.GetFileName(x.First.Path), Third = x.First.LastUsedUtc, Fourth = x.Second };
+                    return new { FilePath = x.JumpEntry.Path, FileName = Path.GetFileName(x.JumpEntry.Path), LastUsedUtc = x.JumpEntry.LastUsedUtc, x.ApplicationId };
                 }
                 catch (Exception)
                 {
@@ -106,21 +106,21 @@ public class JumpListRecentFileRetriever
                 }
             })
             .Where(x => x != null)
-            .OrderByDescending(x => x!.Third)
+            .OrderByDescending(x => x!.LastUsedUtc)
             .ToArray()
-            .FirstOrDefault(x => IsPathUnder(x!.Second, searchPath));
+            .FirstOrDefault(x => IsPathUnder(x!.FileName, searchPath));
 
-        return (match?.Fourth!, match?.First, match?.Third);
+        return (match?.ApplicationId!, match?.FilePath, match?.LastUsedUtc);
     }
     
     private void UpdateIfNeeded(RecentFileEntry? specificCacheItem = null)
     {
-        FileCandidate[] allRecentJumpListFiles = GetAllRecentJumpListFiles(path: specificCacheItem?.FileName);
+        FileCandidate[] allRecentJumpListFiles = GetAllRecentJumpListFiles(path: specificCacheItem?.JumpListPath);
 
         foreach (var jumpListFile in allRecentJumpListFiles)
         {
-            var isCached = _items.GetValueOrDefault(jumpListFile.FileName);
-            if (isCached != null && jumpListFile.LastWrite <= isCached.LastUsed)
+            var cached = _items.GetValueOrDefault(jumpListFile.FileName);
+            if (cached != null && jumpListFile.LastWrite <= cached.LastUsed)
             {
                 continue;
             }
@@ -128,7 +128,7 @@ public class JumpListRecentFileRetriever
             _items[jumpListFile.FileName] = new(jumpListFile.FileName, jumpListFile.FullPath, ReadJumpListRelaxed(jumpListFile.FullPath), jumpListFile.LastWrite);
         }
 
-        var expired = _items.Values.Where(x => x.LastUsed < Clock.System.DateTimeToday().Subtract(_jumpListRecency)).Select(x => x.Path).ToArray();
+        var expired = _items.Values.Where(x => x.LastUsed < Clock.System.DateTimeToday().Subtract(_jumpListRecency)).Select(x => x.ApplicationId).ToArray();
         foreach (var item in expired)
         {
             _items.Remove(item);
@@ -190,15 +190,15 @@ public class JumpListRecentFileRetriever
 
     private class RecentFileEntry : IEquatable<RecentFileEntry>
     {
-        private string _path;
-        private string _fileName;
+        private string _applicationId;
+        private string _jumpListPath;
         private JumpListEntry[] _jumpEntries;
         private DateTime _lastUsed;
 
-        public RecentFileEntry(string path, string fileName, JumpListEntry[] jumpEntries, DateTime lastUsed)
+        public RecentFileEntry(string applicationId, string jumpListPath, JumpListEntry[] jumpEntries, DateTime lastUsed)
         {
-            _path = path;
-            _fileName = fileName;
+            _applicationId = applicationId;
+            _jumpListPath = jumpListPath;
             _jumpEntries = jumpEntries;
             _lastUsed = lastUsed;
         }
@@ -208,16 +208,16 @@ public class JumpListRecentFileRetriever
             get { return typeof(RecentFileEntry); }
         }
         
-        public string Path
+        public string ApplicationId
         {
-            get { return this._path; }
-            init { _path = value; }
+            get { return this._applicationId; }
+            init { _applicationId = value; }
         }
 
-        public string FileName
+        public string JumpListPath
         {
-            get { return this._fileName; }
-            init { _fileName = value; }
+            get { return this._jumpListPath; }
+            init { _jumpListPath = value; }
         }
 
         public JumpListEntry[] JumpEntries
@@ -247,9 +247,9 @@ public class JumpListRecentFileRetriever
 
         protected virtual bool PrintMembers(StringBuilder builder)
         {
-            builder.Append($"Path = {Path}");
+            builder.Append($"ApplicationId = {ApplicationId}");
             builder.Append(", ");
-            builder.Append($"ApplicationId = {FileName}");
+            builder.Append($"JumpListPath = {JumpListPath}");
             builder.Append(", ");
             builder.Append($"JumpList = {JumpEntries}");
             builder.Append(", ");
@@ -271,7 +271,7 @@ public class JumpListRecentFileRetriever
 
         public override int GetHashCode()
         {
-            return (((EqualityComparer<Type>.Default.GetHashCode(this.EntryType) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this._path)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this._fileName)) * -1521134295 + EqualityComparer<JumpListEntry[]>.Default.GetHashCode(this._jumpEntries)) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(this._lastUsed);
+            return (((EqualityComparer<Type>.Default.GetHashCode(this.EntryType) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this._applicationId)) * -1521134295 + EqualityComparer<string>.Default.GetHashCode(this._jumpListPath)) * -1521134295 + EqualityComparer<JumpListEntry[]>.Default.GetHashCode(this._jumpEntries)) * -1521134295 + EqualityComparer<DateTime>.Default.GetHashCode(this._lastUsed);
         }
 
         public override bool Equals(object obj)
@@ -292,8 +292,8 @@ public class JumpListRecentFileRetriever
             }
 
             return this.EntryType == other.EntryType
-                && EqualityComparer<string>.Default.Equals(this._path, other._path)
-                && EqualityComparer<string>.Default.Equals(this._fileName, other._fileName)
+                && EqualityComparer<string>.Default.Equals(this._applicationId, other._applicationId)
+                && EqualityComparer<string>.Default.Equals(this._jumpListPath, other._jumpListPath)
                 && EqualityComparer<JumpListEntry[]>.Default.Equals(this._jumpEntries, other._jumpEntries)
                 && EqualityComparer<DateTime>.Default.Equals(this._lastUsed, other._lastUsed);
         }
@@ -305,16 +305,16 @@ public class JumpListRecentFileRetriever
 
         protected RecentFileEntry(RecentFileEntry original)
         {
-            this._path = original._path;
-            this._fileName = original._fileName;
+            this._applicationId = original._applicationId;
+            this._jumpListPath = original._jumpListPath;
             this._jumpEntries = original._jumpEntries;
             this._lastUsed = original._lastUsed;
         }
 
-        public void Deconstruct(out string path, out string fileName, out JumpListEntry[] jumpEntries, out DateTime lastUsed)
+        public void Deconstruct(out string applicationId, out string jumpListPath, out JumpListEntry[] jumpEntries, out DateTime lastUsed)
         {
-            path = this.Path;
-            fileName = this.FileName;
+            applicationId = this.ApplicationId;
+            jumpListPath = this.JumpListPath;
             jumpEntries = this.JumpEntries;
             lastUsed = this.LastUsed;
         }
