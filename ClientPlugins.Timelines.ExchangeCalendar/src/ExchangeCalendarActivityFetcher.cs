@@ -26,12 +26,12 @@ public class ExchangeCalendarActivityFetcher : IActivityFetcher
 
   private readonly GlobalAppSettings globalAppSettings;
 
-  public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+  public ExchangeCalendarActivityFetcher(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE iIpe, GlobalAppSettings globalAppSettings)
   {
     this.timelineEntityFactory = timelineEntityFactory;
     this.credentials = credentials;
     this.ipe = iIpe;
-    this.office365CalendarService = office365CalenderService;
+    this.office365CalendarService = office365CalendarService;
     this.globalAppSettings = globalAppSettings;
   }
 

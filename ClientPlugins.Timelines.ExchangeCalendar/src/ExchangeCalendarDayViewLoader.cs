@@ -26,12 +26,12 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
 
   private readonly GlobalAppSettings globalAppSettings;
 
-  public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalenderService, IPE iIpe, GlobalAppSettings globalAppSettings)
+  public ExchangeCalendarDayViewLoader(ITimelineEntityFactory timelineEntityFactory, Office365Credentials credentials, Office365CalendarService office365CalendarService, IPE iIpe, GlobalAppSettings globalAppSettings)
   {
     this.timelineEntityFactory = timelineEntityFactory;
     this.credentials = credentials;
     this.ipe = iIpe;
-    this.office365CalendarService = office365CalenderService;
+    this.office365CalendarService = office365CalendarService;
     this.globalAppSettings = globalAppSettings;
   }
 
@@ -39,13 +39,12 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
   {
     ThreadHelper.QueueUserWorkItem(delegate
     {
-      DateTime dateTime = new DateTime(2000, 1, 1);
-      DateTime date = fromLocalTime.Date.AddDays(-1.0);
-      DateTime date2 = toLocalTime.Date;
-      int startDate = (int)(date - dateTime).TotalDays;
-      int endDate = (int)(date2 - dateTime).TotalDays;
-      Dictionary<Timeline, DayViewLoadResult> dictionary = timelinesWithTimestamps.Keys.GroupBy((Timeline p) => p).Select((IGrouping<Timeline, Timeline> p) => p.FirstOrDefault()).ToDictionary((Timeline p) => p, (Timeline p) => (DayViewLoadResult)null);
-      Dictionary<Timeline, DayViewLoadResult> obj = dictionary;
+      DateTime firstDay = new DateTime(2000, 1, 1);
+      DateTime fromDate = fromLocalTime.Date.AddDays(-1.0);
+      DateTime toDate = toLocalTime.Date;
+      int startDate = (int)(fromDate - firstDay).TotalDays;
+      int endDate = (int)(toDate - firstDay).TotalDays;
+      Dictionary<Timeline, DayViewLoadResult> results = timelinesWithTimestamps.Keys.GroupBy((Timeline p) => p).Select((IGrouping<Timeline, Timeline> p) => p.FirstOrDefault()).ToDictionary((Timeline p) => p, (Timeline p) => (DayViewLoadResult)null);
       foreach (Timeline timeline in timelinesWithTimestamps.Keys.GroupBy((Timeline p) => p).Select((IGrouping<Timeline, Timeline> p) => p.FirstOrDefault())
         .ToList())
       {
@@ -59,10 +58,8 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
           Func<Group> createGroup = () => this.timelineEntityFactory.Create<Group>(timeline);
           Func<Activity> createActivity = () => this.timelineEntityFactory.Create<Activity>(timeline);
           this.credentials.SetGlobalCredentialsFromTimelineOptions((ExchangeCalendarTimeline)timeline);
-          List<Activity> list = this.office365CalendarService.EnumerateAsync((ExchangeCalendarTimeline)timeline, startDate, endDate, createGroup, createActivity, this.globalAppSettings.ActivityOptions.IncludePrivateTitles, this.globalAppSettings.ActivityOptions.IncludeAllDayEvents, this.globalAppSettings.ActivityOptions.UseLocalTimeZone, default(CancellationToken)).GetAwaiter().GetResult();
-          Activity[] value = ((list == null) ? null : list.ToArray());
-          DayViewLoadResult value2 = new DayViewLoadResult(value, new Folder[0], null);
-          obj[timeline] = value2;
+          List<Activity> activities = this.office365CalendarService.EnumerateAsync((ExchangeCalendarTimeline)timeline, startDate, endDate, createGroup, createActivity, this.globalAppSettings.ActivityOptions.IncludePrivateTitles, this.globalAppSettings.ActivityOptions.IncludeAllDayEvents, this.globalAppSettings.ActivityOptions.UseLocalTimeZone, default(CancellationToken)).GetAwaiter().GetResult();
+          results[timeline] = new DayViewLoadResult(activities?.ToArray(), new Folder[0], null);
         }
         catch (Exception ex)
         {
@@ -71,7 +68,7 @@ public class ExchangeCalendarDayViewLoader : IDayViewLoader
         }
       }
 
-      onLoadComplete(dictionary, null);
+      onLoadComplete(results, null);
     });
   }
 }

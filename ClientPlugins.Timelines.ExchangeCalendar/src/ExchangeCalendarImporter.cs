@@ -23,7 +23,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
             Func<Activity> getNewActivity,
             DateTime from,
             DateTime to,
-            Office365CalendarService office365CalenderService,
+            Office365CalendarService office365CalendarService,
             Func<string, string> decryptPassword,
             TimeSpan dayStartShift)
         {
@@ -51,10 +51,10 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
 
             if (timeline.AccessToken != null)
             {
-                var calendarsWithItemsTask = office365CalenderService
+                var calendarsWithItemsTask = office365CalendarService
                     .GetSelectedCalendarsWithItems(from.AddDays(-1), to.AddDays(1), timeline).ToArrayAsync();
 
-                var timezoneSetting = office365CalenderService.GetTimezoneSetting(timeline);
+                var timezoneSetting = office365CalendarService.GetTimezoneSetting(timeline);
 
                 return GetEvents(getNewActivity,
                     getNewGroup,
@@ -91,8 +91,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                         .WithFirstCalendarObject()
                     : createGroup()
                         .WithCalendarObject(calendarWithItems.CalendarData.Name, calendarWithItems.CalendarData.Color);
-                var officeCalendarItems = calendarWithItems.Items;
-                foreach (var calendarItem in officeCalendarItems)
+                foreach (var calendarItem in calendarWithItems.Items)
                 {
                     // all-day event does not start on the imported day
                     if (calendarItem.IsAllDay &&
@@ -114,7 +113,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar
                                                ? ""
                                                : " [" + calendarItem.Location.DisplayName + "]")
                                            + (calendarItem.Categories != null && calendarItem.Categories.Count > 0
-                                               ? " <" + string.Join(", ", (List<object>) calendarItem.Categories) +
+                                               ? " <" + string.Join(", ", calendarItem.Categories) +
                                                  ">"
                                                : "");
                     

@@ -45,20 +45,20 @@ public class Office365CalendarService
     {
         await EnsureAuthenticated(timeline).ConfigureAwait(false);
 
-        var calendars = new SelectedCalendarFilter(this);
-        var enumerable = await dataAccessApi.GetCalendars(globCredentials.AccessToken).ConfigureAwait(false);
-        calendars.SelectedCalendarIds = timeline?.SelectedCalendars;
+        var filter = new SelectedCalendarFilter(this);
+        var allCalendars = await dataAccessApi.GetCalendars(globCredentials.AccessToken).ConfigureAwait(false);
+        filter.SelectedCalendarIds = timeline?.SelectedCalendars;
         var selectedCalendars =
-            calendars.SelectedCalendarIds.IsNullOrEmpty()
-                ? enumerable
+            filter.SelectedCalendarIds.IsNullOrEmpty()
+                ? allCalendars
                     .Where(s => s.IsDefault)
                     .ToList()
-                : enumerable
-                    .Where(s => calendars.SelectedCalendarIds.Contains(s.Id))
+                : allCalendars
+                    .Where(s => filter.SelectedCalendarIds.Contains(s.Id))
                     .ToList();
         foreach (var calendar in selectedCalendars)
         {
-            yield return new CalendarWithItems(calendar, await calendars.StreamItems(calendar.Id, from, to).ToArrayAsync());
+            yield return new CalendarWithItems(calendar, await filter.StreamItems(calendar.Id, from, to).ToArrayAsync());
         }
     }
 
@@ -168,9 +168,9 @@ public class Office365CalendarService
             string calendarId, DateTime from, DateTime to
         )
         {
-            await foreach (var l in Owner.dataAccessApi.GetCalendarItemsForCalendar(Owner.globCredentials.AccessToken, calendarId, from, to).ConfigureAwait(false))
+            await foreach (var item in Owner.dataAccessApi.GetCalendarItemsForCalendar(Owner.globCredentials.AccessToken, calendarId, from, to).ConfigureAwait(false))
             {
-                yield return l;
+                yield return item;
             }
         }
     }

@@ -60,11 +60,11 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.LegacyApi
 
             var findItemResponse = (FindItemResponseMessageType)findItemReply.FindItemResponse1.ResponseMessages.Items[0];
 
-            var roofs = (ArrayOfRealItemsType)findItemResponse.RootFolder.Item;
+            var rootFolderItems = (ArrayOfRealItemsType)findItemResponse.RootFolder.Item;
 
-            if (roofs.Items is null) return Array.Empty<CalendarItemType>();
+            if (rootFolderItems.Items is null) return Array.Empty<CalendarItemType>();
 
-            return roofs.Items.Cast<CalendarItemType>();
+            return rootFolderItems.Items.Cast<CalendarItemType>();
         }
     }
 }

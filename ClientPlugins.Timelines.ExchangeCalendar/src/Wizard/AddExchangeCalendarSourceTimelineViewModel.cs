@@ -18,7 +18,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		private readonly ITimelineFactory timelineFactory;
 		private readonly Office365Authentication authentication;
 		private readonly Office365Credentials credentials;
-		private readonly Office365CalendarService office365CalenderService;
+		private readonly Office365CalendarService office365CalendarService;
 		private bool shouldCheckSoftAuthentication;
 		private DelegateCommand testConnectionCommand;
 		private string updateInterval;
@@ -156,12 +156,12 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		}
 
 		public AddExchangeCalendarSourceTimelineViewModel(ITimelineFactory timelineFactory, Office365Credentials credentials,
-			Office365Authentication authentication, Office365CalendarService office365CalenderService)
+			Office365Authentication authentication, Office365CalendarService office365CalendarService)
 		{
 			this.timelineFactory = timelineFactory;
 			this.credentials = credentials;
 			this.authentication = authentication;
-			this.office365CalenderService = office365CalenderService;
+			this.office365CalendarService = office365CalendarService;
 
 			Name = Translation.Current[TranslationKeys.ExchangeCalendar];
 			Title = Translation.Current[TranslationKeys.ExchangeCalendar];
@@ -241,7 +241,7 @@ namespace ClientPlugins.Timelines.ExchangeCalendar.Wizard
 		private async Task GetCalendars()
 		{
 			var editedTimeline = (ExchangeCalendarTimeline)State.EditedTimeline;
-			CalendarList = await office365CalenderService.GetCalendarViewModelItems();
+			CalendarList = await office365CalendarService.GetCalendarViewModelItems();
 
 			if (editedTimeline != null)
 			{
