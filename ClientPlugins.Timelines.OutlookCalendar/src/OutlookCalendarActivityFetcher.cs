@@ -33,19 +33,16 @@ namespace ClientPlugins.Timelines.OutlookCalendar
             string query,
             DefaultNodeBehavior defaultNodeBehavior)
         {
-            var startDateOffset = globalAppSettings.GetSnapshot().GetDayStartShift();
+            var dayStartShift = globalAppSettings.GetSnapshot().GetDayStartShift();
             int currentStartDate = endDate;
 
             while (currentStartDate >= startDate)
             {
-                Activity[] activities;
                 var outlookCalendarTimeline = (OutlookCalendarTimeline)timeline;
 
-                activities = OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), currentStartDate.AsStartDateTime((TimeSpan)startDateOffset), currentStartDate.AsEndDateTime((TimeSpan)startDateOffset), (TimeSpan)startDateOffset);
+                var activities = OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), currentStartDate.AsStartDateTime(dayStartShift), currentStartDate.AsEndDateTime(dayStartShift), dayStartShift);
 
-                var outlookActivities = activities.OrderByDescending(a => a.EndTime);
-
-                foreach (var current in outlookActivities)
+                foreach (var current in activities.OrderByDescending(a => a.EndTime))
                 {
                     yield return current;
                 }

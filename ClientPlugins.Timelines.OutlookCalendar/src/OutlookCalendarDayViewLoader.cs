@@ -42,7 +42,7 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
                             onLoadComplete.Invoke(new[] { current }.ToDictionary(a => a, a => new DayViewLoadResult(
 
-                                OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime, toLocalTime, (TimeSpan)globalAppSettings.GetSnapshot().GetDayStartShift()),
+                                OutlookCalendarImporter.GetEvents(outlookCalendarTimeline.OutlookCalendars, outlookCalendarTimeline.UseCategories, () => timelineEntityFactory.Create<Group>(outlookCalendarTimeline), () => timelineEntityFactory.Create<Activity>(outlookCalendarTimeline), fromLocalTime, toLocalTime, globalAppSettings.GetSnapshot().GetDayStartShift()),
 
                                 new Folder[] { }, null)), null);
                         }

@@ -15,8 +15,8 @@ namespace ClientPlugins.Timelines.OutlookCalendar
 
         public bool UseCategories
         {
-            get => GetPropertyValueOrDefault<bool?>(nameof(UseCategories)) is { } outlookCalendarIds
-                ? outlookCalendarIds
+            get => GetPropertyValueOrDefault<bool?>(nameof(UseCategories)) is { } useCategories
+                ? useCategories
                 : UseCategories = true;
             set => Properties[nameof(UseCategories)] = value;
         }
