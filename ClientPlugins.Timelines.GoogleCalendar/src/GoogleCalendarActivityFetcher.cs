@@ -38,8 +38,8 @@ public class GoogleCalendarActivityFetcher : IActivityFetcher
             var activities = googleCalendarImporter.GetEvents(((GoogleCalendarTimeline) timeline).TimelineKey,
                 () => this.timelineEntityFactory.Create<Group>(timeline), () => this.timelineEntityFactory.Create<Activity>(timeline),
                 ((GoogleCalendarTimeline) timeline).CalendarsToShow,
-                WindowsDayStartShiftHelper.AsStartDateTime(dayStartShiftedDate, (TimeSpan) dayStartShift),
-                WindowsDayStartShiftHelper.AsEndDateTime(dayStartShiftedDate, (TimeSpan) dayStartShift));
+                WindowsDayStartShiftHelper.AsStartDateTime(dayStartShiftedDate, dayStartShift),
+                WindowsDayStartShiftHelper.AsEndDateTime(dayStartShiftedDate, dayStartShift));
 
             foreach (var activity in activities.OrderByDescending(a => a.EndTime))
                 yield return activity;

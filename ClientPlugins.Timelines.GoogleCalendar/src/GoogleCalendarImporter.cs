@@ -31,13 +31,9 @@ namespace ClientPlugins.Timelines.GoogleCalendar
             DateTime from,
             DateTime to)
         {
-            var info = _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result;
-
-            var activities = info
-                .SelectMany(ge => GetActivitiesFromGroup(ge, from, to, createGroup, createActivity))
+            return _googleCalendarService.GetCalendarEvents(timelineKey, from, to, calendarIds).Result
+                .SelectMany(eventGroup => GetActivitiesFromGroup(eventGroup, from, to, createGroup, createActivity))
                 .ToArray();
-
-            return activities;
         }
 
         private IEnumerable<Activity> GetActivitiesFromGroup(
@@ -54,30 +50,30 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             var dayStartShift = _globalAppSettings.GetSnapshot().GetDayStartShift();
 
-            var calendarEvents = group
+            return group
                     .CalendarEvents
                     .Where(ce => !ce.IsAllDay &&
                                  ce.StartTime.DateTime.FromUnshiftedDateTime() < to.AsStartDate(dayStartShift) &&
-                                 ce.EndTime.DateTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift)).Select(ge =>
+                                 ce.EndTime.DateTime.FromUnshiftedDateTime() > from.AsStartDate(dayStartShift)).Select(ce =>
                     {
                         var activity = createActivity();
 
-                        activity.SourceId = $"{g.SourceId}_{ge.Id}";
-                        activity.DisplayName = ge.Summary +
-                                               (!string.IsNullOrEmpty(ge.Location) ? $" ({ge.Location})" : "");
+                        activity.SourceId = $"{g.SourceId}_{ce.Id}";
+                        activity.DisplayName = ce.Summary +
+                                               (!string.IsNullOrEmpty(ce.Location) ? $" ({ce.Location})" : "");
                         activity.TooltipDescription =
                             Finkit.ManicTime.Shared.Reporting.ActivityReport.ActivityReportActivityDisplayExtensions.GetPluginTooltipDescription(
                                 activity.DisplayName,
-                                ge.Description);
+                                ce.Description);
 
                         activity.DetailsDescription =
                             Finkit.ManicTime.Shared.Reporting.ActivityReport.ActivityReportActivityDisplayExtensions.GetPluginDetailsDescription(
                                 activity.DisplayName,
-                                ge.Description);
+                                ce.Description);
 
                         activity.Group = g;
 
-                        if (ge.IsAllDay)
+                        if (ce.IsAllDay)
                         {
                             activity.StartTime = from;
                             activity.EndTime = to;
@@ -85,14 +81,12 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                         }
                         else
                         {
-                            activity.StartTime = from > ge.StartTime.DateTime ? from : ge.StartTime.DateTime;
-                            activity.EndTime = to < ge.EndTime.DateTime ? to : ge.EndTime.DateTime;
+                            activity.StartTime = from > ce.StartTime.DateTime ? from : ce.StartTime.DateTime;
+                            activity.EndTime = to < ce.EndTime.DateTime ? to : ce.EndTime.DateTime;
                         }
 
                         return activity;
                     });
-
-            return calendarEvents;
         }
     }
 }

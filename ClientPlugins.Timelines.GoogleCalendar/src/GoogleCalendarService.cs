@@ -85,7 +85,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
                 };
 
-                var credential = await Google.Apis.Auth.OAuth2.GoogleWebAuthorizationBroker.AuthorizeAsync(
+                return await Google.Apis.Auth.OAuth2.GoogleWebAuthorizationBroker.AuthorizeAsync(
 
                     clientSecrets,
 
@@ -98,10 +98,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                     _fileDataStore
 
                 ).ConfigureAwait(false);
-
-
-
-                return credential;
 
             }
 
@@ -125,7 +121,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
 
 
-            var service = new CalendarService(new BaseClientService.Initializer
+            return new CalendarService(new BaseClientService.Initializer
 
             {
                 HttpClientInitializer = credential,
@@ -133,8 +129,6 @@ namespace ClientPlugins.Timelines.GoogleCalendar
                 ApplicationName = "ManicTime GCal",
 
             });
-
-            return service;
 
         }
 
@@ -154,9 +148,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             var service = await CreateCalendarService(timelineKey).ConfigureAwait(false);
 
-            var eventGroups = await GoogleApiService.GetCalendarEventsAsync(service, from, to, calendarIds, CalendarColors).ConfigureAwait(false);
-
-            return eventGroups;
+            return await GoogleApiService.GetCalendarEventsAsync(service, from, to, calendarIds, CalendarColors).ConfigureAwait(false);
 
         }
 

@@ -11,7 +11,7 @@ namespace ClientPlugins.Timelines.GoogleCalendar
 
             var valueStr = value ?? string.Empty;
             if (valueStr.ToString().Length <= 0)
-                result = new ValidationResult(false , $"Required information not found");
+                result = new ValidationResult(false , "Required information not found");
 
             return result;
         }
