@@ -20,7 +20,7 @@ public abstract class AffinitySuiteProductRetriever : IDocumentRetreiver
         // Defines path to the UI element that contains document name
         _documentNamePath = new AutomationPath([
             new AutomationNodeRule(ControlType.Tab, null),
-            new AutomationNodeRule(ControlType.TabItem, hasSelectedItemWithHelpText)
+            new AutomationNodeRule(ControlType.TabItem, HasSelectedItemWithHelpText)
         ],
         loggerFactory.CreateLogger<AffinitySuiteProductRetriever>(),
         false);
@@ -34,14 +34,12 @@ public abstract class AffinitySuiteProductRetriever : IDocumentRetreiver
         }
 
         string documentName = _documentNamePath.GetHelpTextValue(application.WindowHandle);
-        var document = new DocumentInfo
+        return new DocumentInfo
         {
             DocumentGroupName = Path.GetFileName(documentName),
             DocumentName = documentName,
             DocumentType = AffinitySuiteSettings.DocumentType
         };
-
-        return document;
     }
 
     private bool CanProcessApplication(ApplicationInfo application)
@@ -53,11 +51,11 @@ public abstract class AffinitySuiteProductRetriever : IDocumentRetreiver
     /// <summary>
     /// Detects if UIA element is selected and that it has HelpText property set
     /// </summary>
-    private static bool hasSelectedItemWithHelpText(AutomationElement element)
+    private static bool HasSelectedItemWithHelpText(AutomationElement element)
     {
-        if (element.TryGetCurrentPattern(SelectionItemPattern.Pattern, out var patern))
+        if (element.TryGetCurrentPattern(SelectionItemPattern.Pattern, out var pattern))
         {
-            if (patern is SelectionItemPattern selectionItemPattern)
+            if (pattern is SelectionItemPattern selectionItemPattern)
             {
                 return selectionItemPattern.Current.IsSelected
                     && !string.IsNullOrEmpty(element.Current.HelpText);
