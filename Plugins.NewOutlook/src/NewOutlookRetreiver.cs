@@ -77,17 +77,13 @@ public class NewOutlookRetreiver : DocumentRetreiverBase
                 else if (subject == null)
                 {
                     subject = element.Cached.Name;
-                    var prefixLen = MessagePrefix.Length;
-                    var suffixLen = SubjectSuffix.Length;
-                    subjectId = automationId.Substring(prefixLen, automationId.Length - suffixLen - prefixLen);
+                    subjectId = automationId.Substring(MessagePrefix.Length, automationId.Length - SubjectSuffix.Length - MessagePrefix.Length);
                 }
             }
             // From: extract the conversation ID from the AutomationId and pair it with the display name
             else if (automationId.EndsWith(FromSuffix, StringComparison.Ordinal))
             {
-                var prefixLen = MessagePrefix.Length;
-                var suffixLen = FromSuffix.Length;
-                var convId = automationId.Substring(prefixLen, automationId.Length - suffixLen - prefixLen);
+                var convId = automationId.Substring(MessagePrefix.Length, automationId.Length - FromSuffix.Length - MessagePrefix.Length);
                 fromDict.TryAdd(convId, ParseDisplayName(element.Cached.Name));
             }
 
@@ -147,9 +143,9 @@ public class NewOutlookRetreiver : DocumentRetreiverBase
 
     private AutomationElement? GetAutomationElement(nint windowHandle)
     {
-        if (_cache.TryGetValue(windowHandle, out var refreshedElement))
+        if (_cache.TryGetValue(windowHandle, out var cachedElement))
         {
-            return refreshedElement;
+            return cachedElement;
         }
 
         var element = AutomationElement.FromHandle(windowHandle);
