@@ -39,8 +39,7 @@ public class Brave116UrlRetreiver : IDocumentRetreiver
     {
         if (Helpers.IsApplicationSupported(processName) && versionNumber != null)
         {
-            int ver;
-            return (ver = (int)versionNumber) >= 116 && ver < 146;
+            return versionNumber >= 116 && versionNumber < 146;
         }
 
         return false;

@@ -22,14 +22,14 @@ public class BraveApplicationStatusProvider : IApplicationStatusProvider
 
     internal bool IsIncognitoMode(nint handle)
     {
-        var treeWalker = AutomationElement.FromHandle(handle);
+        var window = AutomationElement.FromHandle(handle);
 
-        if (treeWalker == null || string.IsNullOrEmpty(treeWalker.Current.Name))
+        if (window == null || string.IsNullOrEmpty(window.Current.Name))
             return false;
 
         try
         {
-            return HasIncognitoPrivateUserProfile(handle, treeWalker.Current.Name);
+            return HasIncognitoPrivateUserProfile(handle, window.Current.Name);
         }
         catch (Exception ex)
         {
